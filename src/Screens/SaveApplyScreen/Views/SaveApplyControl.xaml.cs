@@ -1,0 +1,102 @@
+using System;
+using System.Text;
+using System.Windows;
+using System.Windows.Controls;
+using Microsoft.Win32;
+using Welbetor.VZeroSettings.Commons;
+using Welbetor.VZeroSettings.Managers.SettingsManager;
+using Welbetor.VZeroSettings.Managers.XMLManager.XMLModel.PDM;
+
+namespace Welbetor.VZeroSettings.Screens.SaveApplyScreen.Views
+{
+    /// <summary>
+    /// SaveApplyControl.xaml の相互作用ロジック
+    /// </summary>
+    public partial class SaveApplyControl : UserControl
+    {
+        public SaveApplyControl()
+        {
+            InitializeComponent();
+        }
+
+        #region Action
+        /// <summary>
+        /// Filter text is "label|pattern" pairs; both languages list the same two pairs in the same
+        /// order, so the *.vza entry always comes first.
+        /// </summary>
+        private string GetFilterString()
+        {
+            string filterString;
+
+            if (Framework.Instance.SettingsManager.ToolSettings.ToolSettingsGeneral.Language == Const.CultureJP)
+            {
+                filterString = "設定ファイル(*.vza)|*.vza|すべてのファイル(*.*)|*.*";
+            }
+            else
+            { 
+                filterString = "Settings file(*.vza)|*.vza|All files(*.*)|*.*";
+            }
+
+            return filterString;
+        }
+
+        private void ConnectButton_Click(object sender, RoutedEventArgs e)
+        {
+            var tag = Framework.Instance.SettingsManager.GetVenusZeroTagLocal();
+            // The device tag becomes part of the default file name, e.g.
+            // "<ApplicationName>_<tag>.vza", so it is passed through Util.RepraceSafeCharacter
+            // first.
+            tag = Util.RepraceSafeCharacter(tag);
+            var fileName = string.Format("{0}_{1}.vza", Const.ApplicationName, tag);
+            SaveFileDialog saveFileDialog = new SaveFileDialog
+            {
+                Filter = GetFilterString(),
+                FileName = fileName,
+                InitialDirectory = Util.GetUserPath()
+            };
+            var cmd = saveFileDialog.ShowDialog();
+            // ShowDialog returns bool?; only true means a file was confirmed, so cancel does
+            // nothing.
+            if (cmd == true)
+            {
+                // A failed save is reported as a message instead of leaving the handler with an
+                // exception.
+                try
+                {
+                    Framework.Instance.SettingsManager.DeviceSettings.TrySave(saveFileDialog.FileName);
+                }
+                catch (Exception ex)
+                {
+                    Util.ShowError(ex.Message);
+                }
+            }
+        }
+
+        private void SelectFileButton_Click(object sender, RoutedEventArgs e)
+        {
+            OpenFileDialog openFileDialog = new OpenFileDialog();
+            openFileDialog.Filter = GetFilterString();
+            openFileDialog.FilterIndex = 0;
+            openFileDialog.InitialDirectory = Util.GetUserPath();
+            var cmd = openFileDialog.ShowDialog();
+
+            if (cmd == true)
+            {
+                string filePath = openFileDialog.FileName;
+                Framework.Instance.SettingsManager.LoadSettingsFromFile(filePath);
+                // The file must be loaded first because this check reads FileDeviceSettings; if
+                // the unit type is rejected, the settings dialog is never opened.
+                if (!Framework.Instance.CanUseFUnit() && SettingsManager.IsContainFUnit(Framework.Instance.SettingsManager.FileDeviceSettings))
+                {
+                    Util.ShowError(Framework.GetString("Common.Message.InvalidUnitType"));
+                    return;
+                }
+                // show dialog
+                var objSettingDialog = new SettingsScreen.Views.SettingDialog { Owner = Application.Current.MainWindow };
+
+                objSettingDialog.ShowDialog();
+            }
+        }
+        #endregion Action
+    }
+}
