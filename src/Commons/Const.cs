@@ -251,5 +251,48 @@ namespace Welbetor.VZeroSettings.Commons
             /// <summary>ファーム更新</summary>
             FirmUpdate
         }
+
+        /// <summary>
+        /// ModbusRTUライブラリの定数
+        /// </summary>
+        public class CommonConst
+        {
+            /// <summary>
+            /// ModbusRTUライブラリの戻り値 (OK以外は0以外)
+            /// </summary>
+            public enum Result
+            {
+                OK = 0,
+                Connection_Error,
+                COMM_Error,
+                Otherwise_Error,
+                Instance_Error,
+                Argument_Error,
+                Busy,
+                Exception_Response,
+            }
+
+            /// <summary>
+            /// アクセスデータタイプ (CommunicationManager.DataTypeと同じ値)
+            /// </summary>
+            public static class ReadDataType
+            {
+                public const byte COIL = Managers.CommunicationManager.DataType.TYPE_COIL;
+                public const byte ISTS = Managers.CommunicationManager.DataType.INPUT_STATUS;
+                public const byte IREG = Managers.CommunicationManager.DataType.INPUT_REGISTER;
+                public const byte HREG = Managers.CommunicationManager.DataType.HOLD_REGISTER;
+            }
+
+            /// <summary>機能コード</summary>
+            public const byte FunctionCode1 = Managers.CommunicationManager.Modbus.ModbusRTU.FrameFormat.Request.ReadCoil.FUNCTION_CODE;
+            public const byte FunctionCode2 = Managers.CommunicationManager.Modbus.ModbusRTU.FrameFormat.Request.ReadDiscreteInputs.FUNCTION_CODE;
+            public const byte FunctionCode3 = Managers.CommunicationManager.Modbus.ModbusRTU.FrameFormat.Request.ReadHoldingRegisters.FUNCTION_CODE;
+            public const byte FunctionCode4 = Managers.CommunicationManager.Modbus.ModbusRTU.FrameFormat.Request.ReadInputRegisters.FUNCTION_CODE;
+            public const byte FunctionCode15 = Managers.CommunicationManager.Modbus.ModbusRTU.FrameFormat.Request.WriteMultipleCoils.FUNCTION_CODE;
+            public const byte FunctionCode16 = Managers.CommunicationManager.Modbus.ModbusRTU.FrameFormat.Request.WriteMultipleRegisters.FUNCTION_CODE;
+            public const byte FunctionCode17 = Managers.CommunicationManager.Modbus.ModbusRTU.FrameFormat.Request.ReportSlaveID.FUNCTION_CODE;
+            public const byte Fc15_ioSingleWrite = FunctionCode15;
+            public const byte Fc16_ioMultipleWrite = FunctionCode16;
+        }
     }
 }

@@ -120,7 +120,7 @@ namespace Welbetor.VZeroSettings.Commons {
         /// </summary>
         /// <param name="s"></param>
         /// <returns></returns>
-        public static bool IsAsciiOnly(String s){
+        public static bool IsAsciiOnly(this String s){
 
             //ASCII文字以外のテキストに一致する
             Regex re = new Regex(@"[^\u0020-\u007E]");
@@ -139,7 +139,7 @@ namespace Welbetor.VZeroSettings.Commons {
         /// </summary>
         /// <param name="s"></param>
         /// <returns></returns>
-        public static string TrimEnd0(string s) {
+        public static string TrimEnd0(this string s) {
             // Only trailing NULs are removed: "AB\0\0" becomes "AB", and NULs before the last
             // other character stay.
             return s.TrimEnd(new[] { '\0' });
@@ -150,7 +150,7 @@ namespace Welbetor.VZeroSettings.Commons {
         /// </summary>
         /// <param name="s"></param>
         /// <returns></returns>
-        public static bool IsIPElementInput(String s) {
+        public static bool IsIPElementInput(this String s) {
 
             // Only the character set is checked. An empty string returns true.
             Regex re = new Regex(@"[^0-9.]");
@@ -167,7 +167,7 @@ namespace Welbetor.VZeroSettings.Commons {
         /// </summary>
         /// <param name="s"></param>
         /// <returns></returns>
-        public static bool IsMACElementInput(String s) {
+        public static bool IsMACElementInput(this String s) {
 
             Regex re = new Regex(@"[^0-9A-Fa-f-]");
 
@@ -183,7 +183,7 @@ namespace Welbetor.VZeroSettings.Commons {
         /// </summary>
         /// <param name="s"></param>
         /// <returns></returns>
-        public static bool IsNumberInput(String s) {
+        public static bool IsNumberInput(this String s) {
 
             // The order of the characters is not checked, so "1-2" passes. A parse must still
             // decide whether the text is a number.

@@ -57,6 +57,9 @@ namespace Welbetor.VZeroSettings.MainWindow
 
 		public string ID { get; set; }
 		public string Password { get; set; }
+		public string ConnectionMethod { get; set; }
+		public string IP { get; set; }
+		public string DeviceName { get; set; }
 
 		public event ConnectNotifyEventHandler ConnectNotifyEvent;
 		public delegate void ConnectNotifyEventHandler(bool isConnect);

@@ -50,7 +50,7 @@ namespace Welbetor.VZeroSettings.MainWindow
 			// 前回との自動つなぎこみをする側では、前回の最後の一回の情報を取得し、
 			// ここに表示を切り替える。
 
-			SettingsManager.LastConnection lastConnect = Framework.Instance.CommunicationManager.ToolHistory.LastConnection;
+			Managers.SettingsManager.LastConnection lastConnect = Framework.Instance.CommunicationManager.ToolHistory.LastConnection;
 			if (lastConnect != null)
 			{
 				// Any type other than "USB" is treated as Ethernet and restores the last IP
@@ -94,10 +94,13 @@ namespace Welbetor.VZeroSettings.MainWindow
 
 				if (isValid)
 				{
-					// ID and password are copied to the owner only when validation passes, so the
-					// owner keeps the last valid pair.
+					// ID, password and the connection target are copied to the owner only when
+					// validation passes, so the owner keeps the last valid set.
 					OwnerDialog.ID = uiUserID.Text;
 					OwnerDialog.Password = uiPassword.Password;
+					OwnerDialog.ConnectionMethod = (string)uiConnection.SelectedValue;
+					OwnerDialog.IP = uiIpAddress.Text;
+					OwnerDialog.DeviceName = uiCom.Text;
 				}
 			}
 

@@ -116,6 +116,8 @@ namespace Welbetor.VZeroSettings.MainWindow
 				// このイベントはCopyコマンドでも呼ばれるので注意。
 				var selected = (ConnectTargetItem)uiConnectDataGrid.Items[uiConnectDataGrid.SelectedIndex];
 				SelectedIP = selected.IPAddress;
+				OwnerDialog.ConnectionMethod = Const.ConnectionMethodEther;
+				OwnerDialog.IP = SelectedIP;
 
 				OwnerDialog.SetConnectSwitcheEnable(true);
 			}

@@ -50,6 +50,14 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager
         /// <summary>
         /// 未実装
         /// </summary>
-        NotImp_Error = 255 // あえて255未実装
+        NotImp_Error = 255, // あえて255未実装
+
+        // ModbusTCPライブラリでの名前
+        Double_Starup = AlreadyConnected_Error,
+        System_Error = Other_Error,
+        Not_Connect = Disconnect_Error,
+        In_Use = Concurrent_Error,
+        Response_Exception_Error = Receive_ExceptionCode,
+        Retry_Out = Retry_Error,
     }
 }

@@ -1,8 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
-using Welbetor.VZeroSettings.Commons.Helpers;
-using Welbetor.VZeroSettings.Corelibraries.PageInfo;
 
 namespace Welbetor.VZeroSettings.Screens.SelfCheckScreen
 {

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
-using Welbetor.VZeroSettings.Commons.Const;
+using static Welbetor.VZeroSettings.Commons.Const;
 using Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusRTU;
 using Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusTCP;
 

@@ -2,7 +2,6 @@ using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
 using Welbetor.VZeroSettings.Commons;
-using Welbetor.VZeroSettings.SitePreferences;
 
 namespace Welbetor.VZeroSettings.Screens.DeviceManageScreen.Views
 {

@@ -1,10 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
 using Welbetor.VZeroSettings.Commons;
-using Welbetor.VZeroSettings.Costems;
 using Welbetor.VZeroSettings.Managers.CommunicationManager;
 using Welbetor.VZeroSettings.Managers.ScreenManager;
-using Welbetor.VZeroSettings.SitePreferences;
 
 using System.Globalization;
 

@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using Welbetor.VZeroSettings.Commons;
 using Welbetor.VZeroSettings.Managers.ScreenManager;
-using Welbetor.VZeroSettings.SitePreferences;
 
 namespace Welbetor.VZeroSettings.Screens.DeviceManageScreen.Views
 {

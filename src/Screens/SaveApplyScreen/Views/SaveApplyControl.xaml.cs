@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using Microsoft.Win32;
 using Welbetor.VZeroSettings.Commons;
 using Welbetor.VZeroSettings.Managers.SettingsManager;
-using Welbetor.VZeroSettings.Managers.XMLManager.XMLModel.PDM;
 
 namespace Welbetor.VZeroSettings.Screens.SaveApplyScreen.Views
 {
@@ -83,19 +82,28 @@ namespace Welbetor.VZeroSettings.Screens.SaveApplyScreen.Views
             if (cmd == true)
             {
                 string filePath = openFileDialog.FileName;
-                Framework.Instance.SettingsManager.LoadSettingsFromFile(filePath);
-                // The file must be loaded first because this check reads FileDeviceSettings; if
-                // the unit type is rejected, the settings dialog is never opened.
-                if (!Framework.Instance.CanUseFUnit() && SettingsManager.IsContainFUnit(Framework.Instance.SettingsManager.FileDeviceSettings))
-                {
-                    Util.ShowError(Framework.GetString("Common.Message.InvalidUnitType"));
-                    return;
-                }
-                // show dialog
-                var objSettingDialog = new SettingsScreen.Views.SettingDialog { Owner = Application.Current.MainWindow };
-
-                objSettingDialog.ShowDialog();
+                ApplyFile(filePath);
             }
+        }
+
+        /// <summary>
+        /// 設定ファイルを読み込み、機器に適用する設定ダイアログを表示する (起動時のファイル指定からも呼ばれる)
+        /// </summary>
+        /// <param name="filePath">設定ファイル</param>
+        public void ApplyFile(string filePath)
+        {
+            Framework.Instance.SettingsManager.LoadSettingsFromFile(filePath);
+            // The file must be loaded first because this check reads FileDeviceSettings; if
+            // the unit type is rejected, the settings dialog is never opened.
+            if (!Framework.Instance.CanUseFUnit() && SettingsManager.IsContainFUnit(Framework.Instance.SettingsManager.FileDeviceSettings))
+            {
+                Util.ShowError(Framework.GetString("Common.Message.InvalidUnitType"));
+                return;
+            }
+            // show dialog
+            var objSettingDialog = new SettingsScreen.Views.SettingDialog { Owner = Application.Current.MainWindow };
+
+            objSettingDialog.ShowDialog();
         }
         #endregion Action
     }

@@ -5,7 +5,6 @@ using System.Windows.Threading;
 using Welbetor.VZeroSettings.Commons;
 using Welbetor.VZeroSettings.Managers.TaskManager;
 using Welbetor.VZeroSettings.Resources.Controls;
-using Welbetor.VZeroSettings.Corelibraries.PageInfo;
 
 namespace Welbetor.VZeroSettings.Screens.SelfCheckScreen.Views
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Controls;
 using System.Windows.Input;
-using VZeroLib.Generic.AC;
 using Welbetor.VZeroSettings.Commons;
 
 namespace Welbetor.VZeroSettings.Screens.SettingsScreen.Views

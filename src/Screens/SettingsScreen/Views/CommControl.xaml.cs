@@ -4,8 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Welbetor.VZeroSettings.Resources.Controls;
-using Welbetor.VZeroSettings.Commons.Helpers;
-using Welbetor.VZeroSettings.Corelibraries.DeviceInfo;
 using Welbetor.VZeroSettings.Commons;
 
 namespace Welbetor.VZeroSettings.Screens.SettingsScreen.Views

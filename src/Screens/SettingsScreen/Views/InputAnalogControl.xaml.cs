@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
 using Welbetor.VZeroSettings.Commons;
-using Welbetor.VZeroSettings.Resources.TextResource;
 
 namespace Welbetor.VZeroSettings.Screens.SettingsScreen.Views
 {

@@ -2,7 +2,6 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using Welbetor.VZeroSettings.Resources.Controls;
-using Welbetor.VZeroSettings.Commons.Helpers;
 
 namespace Welbetor.VZeroSettings.Screens.SettingsScreen.Views
 {

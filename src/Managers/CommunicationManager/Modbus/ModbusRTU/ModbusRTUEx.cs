@@ -2,7 +2,7 @@ using System.IO.Ports;
 
 using Welbetor.VZeroSettings;
 using Welbetor.VZeroSettings.Commons;
-using Welbetor.VZeroSettings.Commons.Const;
+using static Welbetor.VZeroSettings.Commons.Const;
 
 namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusRTU
 {

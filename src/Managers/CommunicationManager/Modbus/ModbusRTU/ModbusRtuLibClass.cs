@@ -6,7 +6,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using Welbetor.VZeroSettings.Managers.LogManager;
-using Welbetor.VZeroSettings.Commons.Const;
+using static Welbetor.VZeroSettings.Commons.Const;
 using static Welbetor.VZeroSettings.Commons.Const.CommonConst;
 using ModbusRTUResult = Welbetor.VZeroSettings.Commons.Const.CommonConst.Result;
 
@@ -48,7 +48,7 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusRTU
         /// </summary>
         private object _stateLock = new object();
         private object _settingLock = new object();
-        private LogManager _logger = null;
+        private Welbetor.VZeroSettings.Managers.LogManager.LogManager _logger = null;
         #endregion
 
         #region "-----コンストラクタ-----"

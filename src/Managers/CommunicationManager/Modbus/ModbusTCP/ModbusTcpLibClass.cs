@@ -8,9 +8,7 @@ using System.Runtime.InteropServices;
 
 using Welbetor.VZeroSettings;
 using Welbetor.VZeroSettings.Commons;
-using Welbetor.VZeroSettings.Commons.Const;
-using Welbetor.VZeroSettings.Commons.Constants;
-using Welbetor.VZeroSettings.Managers.ManagerBase.Abstract;
+using static Welbetor.VZeroSettings.Commons.Const;
 using Welbetor.VZeroSettings.Managers.LogManager;
 
 namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusTCP

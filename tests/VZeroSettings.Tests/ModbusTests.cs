@@ -1,0 +1,41 @@
+using Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusRTU;
+using Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusTCP;
+using Xunit;
+
+namespace Welbetor.VZeroSettings.Tests
+{
+    /// <summary>
+    /// connect: the frames every register access sends and receives.
+    /// </summary>
+    public class ModbusTests
+    {
+        [Fact]
+        public void CalcCrc_ReadRequest_GivesKnownCrc()
+        {
+            // 01 03 00 00 00 0A has the Modbus CRC 0xCDC5, sent C5 CD; CalcCrc returns it swapped.
+            var frame = new byte[] { 0x01, 0x03, 0x00, 0x00, 0x00, 0x0A };
+            Assert.Equal(0xC5CD, ModbusRtuLibClass.CalcCrc(frame, frame.Length));
+        }
+
+        [Fact]
+        public void RtuDu_RegisterReply_GivesDataBytes_ExceptionReply_GivesAddressAndFunction()
+        {
+            var reply = new ModbusRtuLibClass.ModbusRtuDu(new byte[] { 0x01, 0x03, 0x04, 0x12, 0x34, 0x56, 0x78, 0xAA, 0xBB });
+            Assert.Equal(new byte[] { 0x12, 0x34, 0x56, 0x78 }, reply.GetData());
+
+            var exception = new ModbusRtuLibClass.ModbusRtuDu(new byte[] { 0x01, 0x83, 0x02, 0xAA, 0xBB });
+            Assert.Equal(new byte[] { 0x01, 0x83 }, exception.GetData());
+        }
+
+        [Fact]
+        public void TcpAdu_RegisterReply_GivesDataBytes_ExceptionReply_GivesExceptionCode()
+        {
+            var reply = new ModbusTcpLibClass.ModbusTcpAdu(new byte[] { 0x00, 0x07, 0x00, 0x00, 0x00, 0x07, 0x01, 0x03, 0x04, 0x12, 0x34, 0x56, 0x78 });
+            Assert.Equal(7, reply.Header.TransactionIdentifier);
+            Assert.Equal(new byte[] { 0x12, 0x34, 0x56, 0x78 }, reply.GetData());
+
+            var exception = new ModbusTcpLibClass.ModbusTcpAdu(new byte[] { 0x00, 0x07, 0x00, 0x00, 0x00, 0x03, 0x01, 0x83, 0x02 });
+            Assert.Equal(new byte[] { 0x02 }, exception.GetData());
+        }
+    }
+}
