@@ -70,9 +70,9 @@ namespace Welbetor.VZeroSettings.MainWindow
 		public ConnectDialog(bool isConnect)
 		{
 			InitializeComponent();
-			DataContext = this;
 
 			Initialize(isConnect);
+			DataContext = this;
 		}
 
 		public void Dispose()

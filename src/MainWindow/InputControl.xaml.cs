@@ -37,7 +37,6 @@ namespace Welbetor.VZeroSettings.MainWindow
 		{
 			InitializeComponent();
 			OwnerDialog = owner;
-			DataContext = this;
 
 			TitleGuide = "InputControl.TitleGuide";
 			TabHeader = "InputControl.TabHeader";
@@ -46,6 +45,7 @@ namespace Welbetor.VZeroSettings.MainWindow
 			ConnectComboBoxItems.Add(Const.ConnectionMethodUSB);
 
 			ComportNames = GetComPorts();
+			DataContext = this;
 
 			// 前回との自動つなぎこみをする側では、前回の最後の一回の情報を取得し、
 			// ここに表示を切り替える。

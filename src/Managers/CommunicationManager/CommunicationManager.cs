@@ -302,17 +302,16 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager
             int sum = 0;
 
             // The input must hold an even number of hex digits, since characters are read in
-            // pairs, one byte per pair; an odd length throws. Only the low byte of the result is
-            // used when formatted with "x2".
+            // pairs, one byte per pair; an odd length throws.
             for ( int index = 0; index < data.Length; index += 2 )
             {
                 int dec = Convert.ToInt32( data[index].ToString(), 16 ) << 4 | Convert.ToInt32( data[index + 1].ToString(), 16 );
                 sum += dec;
             }
 
-            // This is the ones' complement of the byte sum; e.g. bytes 0x01 and 0x02 sum to 3, and
-            // ~3 prints as "fc" through its low byte.
-            return ~sum;
+            // This is the low byte of the ones' complement of the byte sum, as an S-record
+            // checksum; e.g. bytes 0x01 and 0x02 sum to 3, and the checksum is 0xfc.
+            return ~sum & 0xFF;
         }
 
         #region 管理機能

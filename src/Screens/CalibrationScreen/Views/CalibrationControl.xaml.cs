@@ -76,7 +76,7 @@ namespace Welbetor.VZeroSettings.Screens.CalibrationScreen.Views
                     TabItemIsEnabled = Framework.Instance.SettingsManager.IsChEnabledLocal(ch),
                     Channel = ch,
                     TagName = string.Empty,
-                    ContentUI = new CalibrationChannelControl(ch)
+                    ContentUI = this.ChannelControlList[ch - 1]
                 });
             }
 
