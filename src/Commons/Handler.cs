@@ -221,14 +221,14 @@ namespace Welbetor.VZeroSettings.Commons {
 
                 // The caret target is computed before Text is replaced, because assigning Text
                 // resets the caret.
-                int tb = (textBox.CaretIndex + e.Text.Length);
+                int tb = (textBox.SelectionStart + e.Text.Length);
 
                 string text = textBox.Text;
                 // IME (FrameworkTextComposition) text is already in the box when this handler
                 // runs, so it is not appended a second time.
                 if (!(e.TextComposition is FrameworkTextComposition))
-                {//単一文字入力時は文字が未入力状態なのでテキストに追加でいい
-                    text += e.Text;
+                {//単一文字入力時は文字が未入力状態なので、選択範囲をカーソル位置の入力で置き換える
+                    text = text.Remove(textBox.SelectionStart, textBox.SelectionLength).Insert(textBox.SelectionStart, e.Text);
                 }
 
                 //入力分を結合して、33byte制限を超える分を切り取る
