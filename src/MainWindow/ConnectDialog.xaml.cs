@@ -206,6 +206,9 @@ namespace Welbetor.VZeroSettings.MainWindow
 
 		private void CancelButton_Click(object sender, RoutedEventArgs e)
 		{
+			// As in Connect, the search is stopped so the searcher no longer raises updates into
+			// this dialog after it is gone.
+			mSearchControl?.StopSearch();
 			DialogResult = false;
 
 			// The false notification is sent only when the dialog was opened while not connected.

@@ -89,7 +89,7 @@ namespace Welbetor.VZeroSettings.MainWindow
 			{
 				// The field checked depends on the method: the COM name for USB, otherwise the IP
 				// text. Throws if no method is selected yet.
-				var str = (uiConnection.SelectedValue.Equals(Const.ConnectionMethodUSB)) ? uiCom.Text : uiIpAddress.Text;
+				var str = (uiConnection.SelectedValue.Equals(Const.ConnectionMethodUSB)) ? uiCom.SelectedItem as string : uiIpAddress.Text;
 				isValid = !string.IsNullOrEmpty(str);
 
 				if (isValid)
@@ -100,7 +100,7 @@ namespace Welbetor.VZeroSettings.MainWindow
 					OwnerDialog.Password = uiPassword.Password;
 					OwnerDialog.ConnectionMethod = (string)uiConnection.SelectedValue;
 					OwnerDialog.IP = uiIpAddress.Text;
-					OwnerDialog.DeviceName = uiCom.Text;
+					OwnerDialog.DeviceName = uiCom.SelectedItem as string;
 				}
 			}
 
@@ -202,8 +202,14 @@ namespace Welbetor.VZeroSettings.MainWindow
 		/// <param name="e"></param>
 		private void uiCom_PreviewMouseDown(object sender, MouseButtonEventArgs e)
 		{
-			// Com情報を更新する
-			ComportNames = GetComPorts();
+			// Com情報を更新する (バインドしている一覧は入れ替えずに中身を入れ直す)
+			var selected = uiCom.SelectedItem;
+			ComportNames.Clear();
+			foreach (var port in GetComPorts())
+			{
+				ComportNames.Add(port);
+			}
+			uiCom.SelectedItem = selected;
 		}
 
 		private void uiIpAddress_PreviewTextInput(object sender, TextCompositionEventArgs e)

@@ -84,6 +84,7 @@ namespace Welbetor.VZeroSettings.MainWindow
 
         /// <summary>
         /// 設定ダイアログから適用した場合、セッティング画面を機器の設定で読み直す
+        /// (次の適用がセッティング画面の値を機器の値として比較するため、表示中でなくても更新する)
         /// </summary>
         /// <param name="isNeedSettingScreenUpdate">セッティング画面更新要否</param>
         public void UpdateSource(bool isNeedSettingScreenUpdate)
@@ -91,6 +92,7 @@ namespace Welbetor.VZeroSettings.MainWindow
             if (isNeedSettingScreenUpdate)
             {
                 mSettingsScreen.SetSettings(Framework.Instance.SettingsManager.DeviceSettings);
+                mSettingsScreen.Show();
             }
         }
 
@@ -148,6 +150,11 @@ namespace Welbetor.VZeroSettings.MainWindow
             var previous = mCurrentScreen;
             mCurrentScreen = screen;
             previous?.Hide();
+            // Hide中の切断(校正のテストモード解除等)でホーム画面に切り替わった場合は、それに従う
+            if (mCurrentScreen != screen)
+            {
+                return;
+            }
 
             uiContent.Content = screen;
             screen.Show();
@@ -175,6 +182,8 @@ namespace Welbetor.VZeroSettings.MainWindow
             var communicationManager = Framework.Instance.CommunicationManager;
             if (mIsConnected)
             {
+                // 表示中の画面(モニタ・校正のテストモード等)を終えてから切断する
+                ShowScreen(mHomeScreen);
                 communicationManager.Disconnect();
             }
 
@@ -216,7 +225,8 @@ namespace Welbetor.VZeroSettings.MainWindow
 
         private void DisconnectMenu_Click(object sender, RoutedEventArgs e)
         {
-            // 切断通知(ResetScreens)でホーム画面に戻る
+            // 表示中の画面(モニタ・校正のテストモード等)を終えてから切断する
+            ShowScreen(mHomeScreen);
             Framework.Instance.CommunicationManager.Disconnect();
         }
 
