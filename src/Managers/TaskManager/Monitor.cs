@@ -340,8 +340,9 @@ using Welbetor.VZeroSettings.Managers.SettingsManager;
                     Array.Reverse(tempByte);
                 }
                 // The raw integer is scaled by the channel decimal point position, for example raw
-                // 1234 with position 2 gives 12.34.
-                float tempValue = Util.ConvertToFloat(BitConverter.ToInt32(tempByte, 0),
+                // 1234 with position 2 gives 12.34. The decimal scaling keeps 0.7 from becoming
+                // 0.6999..., which the display would cut to 0.6.
+                double tempValue = (double)Util.ConvertToDecimal(BitConverter.ToInt32(tempByte, 0),
                     SettingsDic[chNum].DecimalPointPosition);
                 TempQueue[ch].Dequeue();
                 TempQueue[ch].Enqueue(tempValue);
