@@ -179,12 +179,9 @@ namespace Welbetor.VZeroSettings.MainWindow
                 return false;
             }
 
-            var communicationManager = Framework.Instance.CommunicationManager;
             if (mIsConnected)
             {
-                // 表示中の画面(モニタ・校正のテストモード等)を終えてから切断する
-                ShowScreen(mHomeScreen);
-                communicationManager.Disconnect();
+                Disconnect();
             }
 
             var settingsManager = Framework.Instance.SettingsManager;
@@ -195,6 +192,7 @@ namespace Welbetor.VZeroSettings.MainWindow
             settingsManager.Password = dialog.Password;
 
             // 進捗ダイアログはディスパッチャ経由で表示されるので、接続はUIスレッド外で行う
+            var communicationManager = Framework.Instance.CommunicationManager;
             if (!await Task.Run(() => communicationManager.Connect()))
             {
                 if (!string.IsNullOrEmpty(communicationManager.ConnectionFailedReason))
@@ -208,6 +206,15 @@ namespace Welbetor.VZeroSettings.MainWindow
             mSettingsScreen.SetSettings(settingsManager.DeviceSettings);
             ShowScreen(mSettingsScreen);
             return true;
+        }
+
+        /// <summary>
+        /// 表示中の画面(モニタ・校正のテストモード等)を終えてから切断する (切断通知でResetScreensが呼ばれる)
+        /// </summary>
+        private void Disconnect()
+        {
+            ShowScreen(mHomeScreen);
+            Framework.Instance.CommunicationManager.Disconnect();
         }
         #endregion
 
@@ -225,9 +232,7 @@ namespace Welbetor.VZeroSettings.MainWindow
 
         private void DisconnectMenu_Click(object sender, RoutedEventArgs e)
         {
-            // 表示中の画面(モニタ・校正のテストモード等)を終えてから切断する
-            ShowScreen(mHomeScreen);
-            Framework.Instance.CommunicationManager.Disconnect();
+            Disconnect();
         }
 
         private void Window_SizeChanged(object sender, SizeChangedEventArgs e)
