@@ -195,6 +195,8 @@ namespace Welbetor.VZeroSettings.MainWindow
             var communicationManager = Framework.Instance.CommunicationManager;
             if (!await Task.Run(() => communicationManager.Connect()))
             {
+                // 失敗しても開いたままの回線(COMポート・ソケット)を閉じる
+                communicationManager.Disconnect(true);
                 if (!string.IsNullOrEmpty(communicationManager.ConnectionFailedReason))
                 {
                     Util.ShowError(communicationManager.ConnectionFailedReason);
@@ -242,8 +244,13 @@ namespace Welbetor.VZeroSettings.MainWindow
 
         private void Window_Closing(object sender, CancelEventArgs e)
         {
-            // 校正のテストモードを解除してから、言語などのツール設定を保存して終了する
+            // 校正のテストモードを解除し、切断してから、言語などのツール設定を保存して終了する
             Framework.Instance.TaskManager.Calibrator.ChangeTestMode(false, true);
+            // 接続中ならモニタ等を終えてからログアウトして回線を閉じる
+            if (mIsConnected)
+            {
+                Disconnect();
+            }
             Framework.Instance.SettingsManager.ToolSettings.Save();
             Framework.Instance.FinishApplication();
         }
