@@ -660,7 +660,11 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager
                 ret = this.ReadAndParseRegister( this.GetID( "Collate.Result" ), out object outData );
                 // A result byte of 17 means the login was accepted. Any other value sets the
                 // failure reason; a failed read instead returns false without a reason.
-                if ( ret && (byte) outData != 17 )
+                if ( !ret )
+                {
+                    return false;
+                }
+                if ( (byte) outData != 17 )
                 {
                     this.ConnectionFailedReason = Framework.GetString( "Common.Message.IncorrectPassword" );
                     return false;
