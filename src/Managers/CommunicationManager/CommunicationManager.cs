@@ -1184,7 +1184,9 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager
                     }
 
                     blockNum = nowBlock;
-                    byteCount = 0;
+                    // The block's first record is counted from its offset in the block, which is
+                    // past the rest of a record split at the previous block's end.
+                    byteCount = (order & (Const.FirmwareUpdate.BlockSize - 1)) + Convert.ToInt32( plaintext.Substring( 2, checksumOffset ), 16 ) - (expectationOrder + 2) / 2;
 
                     if ( !string.IsNullOrEmpty( text ) )
                     {
@@ -1229,25 +1231,24 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager
                         // The second part's address is the original address moved forward by the
                         // bytes already sent, padded to the same number of hex digits as the
                         // record type uses.
-                        string compensationCmd = plaintext.Substring( 0, 2 ) + (expectationOrder + secondNumberOfBits).ToString( "x2" );
+                        string compensationCmd = plaintext.Substring( 0, 2 ) + ((expectationOrder + 2) / 2 + secondNumberOfBits).ToString( "x2" );
                         compensationCmd += (order + firstNumberOfBits).ToString( string.Format( "x{0}", expectationOrder ) );
 
                         // The data of the second part starts after the header characters plus two
                         // hex characters for each byte that went into the first part.
                         string compensationData = plaintext.Substring( compensationCmd.Length + firstNumberOfBits * 2, secondNumberOfBits * 2 );
-                        // The checksum is computed over orderStr, which is the original record's
-                        // address, not the moved address in compensationCmd.
-                        int sumAdd = this.GetChecksum( orderStr + compensationData );
+                        // The checksum covers the part's own count, moved address and data.
+                        int sumAdd = this.GetChecksum( compensationCmd.Substring( 2 ) + compensationData );
 
                         text = compensationCmd + compensationData + sumAdd.ToString( "x2" );
 
                         int originalFirstNumberOfBits = Const.FirmwareUpdate.BlockSize - byteCount;
 
-                        string originalFirstCmd = plaintext.Substring( 0, 2 ) + (expectationOrder + originalFirstNumberOfBits).ToString( "x2" );
+                        string originalFirstCmd = plaintext.Substring( 0, 2 ) + ((expectationOrder + 2) / 2 + originalFirstNumberOfBits).ToString( "x2" );
                         originalFirstCmd += plaintext.Substring( 4, expectationOrder );
 
                         string originalFirstData = plaintext.Substring( originalFirstCmd.Length, originalFirstNumberOfBits * 2 );
-                        int sumOri = this.GetChecksum( orderStr + originalFirstData );
+                        int sumOri = this.GetChecksum( originalFirstCmd.Substring( 2 ) + originalFirstData );
 
                         if ( !this.SendFirmwareData( originalFirstCmd + originalFirstData + sumOri.ToString( "x2" ) ) )
                         {
