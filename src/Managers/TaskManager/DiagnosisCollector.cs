@@ -484,11 +484,11 @@ namespace Welbetor.VZeroSettings.Managers.TaskManager
 			{
 				get
 				{
-					// Time1 holds the low half and Time2 the high half; both are passed to the
-					// combine call with the high half first.
+					// Time1 holds the low half and Time2 the high half; the combine call takes the
+					// low-order bytes first, as ReadUnixTime does.
 					var timeLow = BitConverter.GetBytes(Time1);
 					var timeHigh = BitConverter.GetBytes(Time2);
-					return Util.Combine2ByteArrayToInt64(timeHigh, timeLow);
+					return Util.Combine2ByteArrayToInt64(timeLow, timeHigh);
 				}
 			}
 		}
