@@ -58,11 +58,14 @@ namespace Welbetor.VZeroSettings.Screens.SaveApplyScreen.Views
             // nothing.
             if (cmd == true)
             {
-                // A failed save is reported as a message instead of leaving the handler with an
-                // exception.
+                // A failed save (TrySave returns false) is reported as a message instead of leaving
+                // the handler with an exception.
                 try
                 {
-                    Framework.Instance.SettingsManager.DeviceSettings.TrySave(saveFileDialog.FileName);
+                    if (!Framework.Instance.SettingsManager.DeviceSettings.TrySave(saveFileDialog.FileName))
+                    {
+                        Util.ShowError(Framework.GetString("SaveApplyControl.Message.SaveFailure"));
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -92,7 +95,12 @@ namespace Welbetor.VZeroSettings.Screens.SaveApplyScreen.Views
         /// <param name="filePath">設定ファイル</param>
         public void ApplyFile(string filePath)
         {
-            Framework.Instance.SettingsManager.LoadSettingsFromFile(filePath);
+            // A file that is not a settings file, or holds an ID unknown to Address.yvas, opens no dialog.
+            if (!Framework.Instance.SettingsManager.LoadSettingsFromFile(filePath))
+            {
+                Util.ShowError(Framework.GetString("SaveApplyControl.Message.LoadFailure"));
+                return;
+            }
             // The file must be loaded first because this check reads FileDeviceSettings; if
             // the unit type is rejected, the settings dialog is never opened.
             if (!Framework.Instance.CanUseFUnit() && SettingsManager.IsContainFUnit(Framework.Instance.SettingsManager.FileDeviceSettings))
