@@ -90,10 +90,9 @@ namespace Welbetor.VZeroSettings.Managers.LogManager
         /// <param name="description"></param>
         public void ConfigLog(bool isOk, string itemName, string before, string after, string description = null)
         {
-            // At low level, failed changes and unchanged values are both skipped, so only
-            // successful real changes are recorded.
-            if ((LogLevel == LOGLV_LOW) && (!isOk)) return;
-            if ((LogLevel == LOGLV_LOW) && (before == after)) return;
+            // At low level, only unchanged values that were written without error are skipped,
+            // so real changes and every failure (NG) are recorded.
+            if ((LogLevel == LOGLV_LOW) && (isOk) && (before == after)) return;
 
             var configString = CreateConfiglog(isOk, itemName, before, after, description);
             WriteFile(mConfigLogFileName, Framework.Instance.SettingsManager.ToolSettings.LogSettings.ConfigLogLines, new string[] { configString });
