@@ -210,8 +210,8 @@ namespace Welbetor.VZeroSettings.Commons {
         }
 
         /// <summary>
-        /// This handler always sets Handled and writes Text itself, so the default insertion never
-        /// runs for a TextBox.
+        /// This handler always sets Handled and writes Text itself (or leaves it unchanged for a
+        /// refused character), so the default insertion never runs for a TextBox.
         /// </summary>
         public static void PreviewUnicodeTextInput(object sender, TextCompositionEventArgs e) {
             
@@ -229,9 +229,15 @@ namespace Welbetor.VZeroSettings.Commons {
                 if (!(e.TextComposition is FrameworkTextComposition))
                 {//単一文字入力時は文字が未入力状態なので、選択範囲をカーソル位置の入力で置き換える
                     text = text.Remove(textBox.SelectionStart, textBox.SelectionLength).Insert(textBox.SelectionStart, e.Text);
+                    //33byte制限を超える単一文字入力は受け付けない (途中に入力して末尾が切れないように)
+                    if (System.Text.Encoding.Unicode.GetByteCount(text) > Const.STRANGE_BYTE_MAX)
+                    {
+                        e.Handled = true;
+                        return;
+                    }
                 }
 
-                //入力分を結合して、33byte制限を超える分を切り取る
+                //IME入力分を結合して、33byte制限を超える分を切り取る
                 if (System.Text.Encoding.Unicode.GetByteCount(text) > Const.STRANGE_BYTE_MAX)
                 {
                     // UTF-16 takes 2 bytes per code unit, so 17 units are 34 bytes, which exceeds
