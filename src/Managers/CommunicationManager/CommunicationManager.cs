@@ -1175,6 +1175,20 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager
                 // addresses, matching BlockSize; e.g. address 0x00018000 gives block 3.
                 int nowBlock = order >> 0xf;
 
+                string numberOfBitsStr = plaintext.Substring( 2, checksumOffset );
+                int numberOfBits = 0;
+
+                foreach ( var s in numberOfBitsStr )
+                {
+                    numberOfBits <<= 4;
+                    numberOfBits += Convert.ToInt32( s.ToString(), 16 );
+                }
+
+                // The count field also covers the address bytes and one checksum byte, so
+                // these are taken away to leave the data bytes only; e.g. an S2 record with
+                // count 0x14 (20) holds 20 - (6+2)/2 = 16 data bytes.
+                numberOfBits = numberOfBits - (expectationOrder + 2) / 2;
+
                 //ブロックが切り替わるタイミングで送信
                 if ( !blockNum.Equals( nowBlock ) )
                 {
@@ -1186,7 +1200,7 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager
                     blockNum = nowBlock;
                     // The block's first record is counted from its offset in the block, which is
                     // past the rest of a record split at the previous block's end.
-                    byteCount = (order & (Const.FirmwareUpdate.BlockSize - 1)) + Convert.ToInt32( plaintext.Substring( 2, checksumOffset ), 16 ) - (expectationOrder + 2) / 2;
+                    byteCount = (order & (Const.FirmwareUpdate.BlockSize - 1)) + numberOfBits;
 
                     if ( !string.IsNullOrEmpty( text ) )
                     {
@@ -1206,20 +1220,6 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager
                 }
                 else
                 {
-                    string numberOfBitsStr = plaintext.Substring( 2, checksumOffset );
-                    int numberOfBits = 0;
-
-                    foreach ( var s in numberOfBitsStr )
-                    {
-                        numberOfBits <<= 4;
-                        numberOfBits += Convert.ToInt32( s.ToString(), 16 );
-                    }
-
-                    // The count field also covers the address bytes and one checksum byte, so
-                    // these are taken away to leave the data bytes only; e.g. an S2 record with
-                    // count 0x14 (20) holds 20 - (6+2)/2 = 16 data bytes.
-                    numberOfBits = numberOfBits - (expectationOrder + 2) / 2;
-
                     //境界跨ぎの場合なので、やりとりする文字列を分割して置く
                     if ( (byteCount + numberOfBits) > Const.FirmwareUpdate.BlockSize )
                     {
