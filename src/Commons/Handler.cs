@@ -65,6 +65,11 @@ namespace Welbetor.VZeroSettings.Commons {
                         PasswordLoopGuard = false;
                     }
                 }
+                else
+                {
+                    //ASCII以外か文字数超過の貼り付けは、既定のペーストも止める
+                    e.Handled = true;
+                }
             }
         }
 
@@ -220,8 +225,9 @@ namespace Welbetor.VZeroSettings.Commons {
             {
 
                 // The caret target is computed before Text is replaced, because assigning Text
-                // resets the caret.
-                int tb = (textBox.SelectionStart + e.Text.Length);
+                // resets the caret. IME text is already in the box, so the caret already stands
+                // after it.
+                int tb = (textBox.SelectionStart + (e.TextComposition is FrameworkTextComposition ? 0 : e.Text.Length));
 
                 string text = textBox.Text;
                 // IME (FrameworkTextComposition) text is already in the box when this handler
