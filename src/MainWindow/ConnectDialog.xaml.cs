@@ -250,9 +250,11 @@ namespace Welbetor.VZeroSettings.MainWindow
 
 			string language = menuItem?.Name == "uiMenuItemJapanese" ? Const.CultureJP : Const.CultureUS;
 
-			// If the language change fails, both menu items are left as they are.
+			// If the language change fails, the clicked item is unchecked again, so only the
+			// language in use stays checked.
 			if (!Framework.Instance.ChangeLanguage(language))
 			{
+				menuItem.IsChecked = false;
 				return;
 			}
 
