@@ -39,8 +39,8 @@ namespace Welbetor.VZeroSettings.Screens.CalibrationScreen.Views
                 // チャネルのタグの取得
                 var tag = Framework.Instance.SettingsManager.GetChTagLocal(ch);
 
-                // デフォルトでは表示
-                CalibrationTabItemContentList[i].TabItemIsEnabled = true;
+                // 有効なchだけ表示
+                CalibrationTabItemContentList[i].TabItemIsEnabled = enabled;
         
                 // Tag名の設定
                 CalibrationTabItemContentList[i].TagName = tag;
