@@ -50,21 +50,22 @@ namespace Welbetor.VZeroSettings.Screens.SelfCheckScreen.Views
         private void DiagnosisCollector_ListUpdate(object sender, EventArgs e)
         {
             // Rebuilt from scratch on each update, so entries gone from ResultList disappear. Each
-            // result is copied into a new DiagnosisItem.
-            mDiagnosisList.Clear();
-
-            foreach (var diagnosis in Framework.Instance.TaskManager.DiagnosisCollector.ResultList)
-            {
-                mDiagnosisList.Add(new DiagnosisItem
-                {
-                    HowToString = diagnosis.HowToString,
-                    ProblemString = diagnosis.ProblemString,
-                    TimeStamp = diagnosis.TimeStamp
-                });
-            }
-
+            // result is copied into a new DiagnosisItem. The update arrives on the collector's
+            // thread, so the bound list is rebuilt on the UI thread.
             Dispatcher.Invoke(() =>
             {
+                mDiagnosisList.Clear();
+
+                foreach (var diagnosis in Framework.Instance.TaskManager.DiagnosisCollector.ResultList)
+                {
+                    mDiagnosisList.Add(new DiagnosisItem
+                    {
+                        HowToString = diagnosis.HowToString,
+                        ProblemString = diagnosis.ProblemString,
+                        TimeStamp = diagnosis.TimeStamp
+                    });
+                }
+
                 // The same collection instance is reassigned, so DataContext goes to null first to
                 // make the ItemsSource binding re-read it.
                 uiDiagnosisList.DataContext = null;
