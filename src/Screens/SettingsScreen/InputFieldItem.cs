@@ -875,14 +875,14 @@ namespace Welbetor.VZeroSettings.Screens.SettingsScreen
                         double floatValue;
                         if (double.TryParse(fixedString, out floatValue))
                         {
-                            // Float values are scaled by 10^sdp before clamping, and fixedString
-                            // receives the scaled result. AdjustText writes that scaled value back
-                            // into the box.
+                            // Float values are scaled by 10^sdp before clamping against the raw
+                            // limits; fixedString receives the result scaled back, so AdjustText
+                            // writes the shown (decimal) value into the box.
                             floatValue *= Math.Pow(10, sdp);
                             double float_max = double.Parse(Settings.UpperLimit);
                             double float_min = double.Parse(Settings.LowerLimit);
                             double fixedFloat = Math.Max(Math.Min(floatValue, float_max), float_min);
-                            fixedString = fixedFloat.ToString();
+                            fixedString = (fixedFloat / Math.Pow(10, sdp)).ToString();
                             if (floatValue != fixedFloat)
                             {
                                 isAcceptable = false;
