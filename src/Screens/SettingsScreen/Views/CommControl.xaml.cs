@@ -69,10 +69,10 @@ namespace Welbetor.VZeroSettings.Screens.SettingsScreen.Views
             // IsRefMode here.
             this.DataContext = this;
 
-            // Fields are set directly, without raising PropertyChanged. The starting state is
-            // reference mode.
-            mIsEditMode = false;
-            mIsRefMode = true;
+            // The starting state is reference mode, set through the properties so the bindings
+            // that already read the DataContext are told of it.
+            IsEditMode = false;
+            IsRefMode = true;
         }
 
         public void SettingScreen_EditModeChanged(bool isEditMode)

@@ -58,11 +58,12 @@ namespace Welbetor.VZeroSettings.Screens.SettingsScreen.Views
         {
             InitializeComponent();
             // The control is its own DataContext so the Visibility bindings find these properties.
-            // Below, reference mode is set as the start state without PropertyChanged.
+            // Below, reference mode is set as the start state through the properties, so the
+            // bindings are told of it.
             this.DataContext = this;
 
-            mIsEditMode = false;
-            mIsRefMode = true;
+            IsEditMode = false;
+            IsRefMode = true;
         }
 
         public void SettingScreen_EditModeChanged(bool isEditMode)
