@@ -129,7 +129,10 @@ namespace Welbetor.VZeroSettings
                     return;
                 }
                 if (SplashWindow.Execute() == false)
+                {
                     Application.Current.Shutdown();
+                    return;
+                }
                 // The first command-line argument is opened as a settings file, but only if it
                 // exists.
                 if (1 <= e.Args.Length)
@@ -139,11 +142,16 @@ namespace Welbetor.VZeroSettings
                         ScreenManager.MainWindow.StartWithFile(filePath);
                 }
             }
-            catch
+            catch (Exception ex)
             {
                 if (createdNew)
                     Util.Mutex.ReleaseMutex();
+                // Cleared, so OnExit does not release the closed mutex again.
                 Util.Mutex.Close();
+                Util.Mutex = null;
+                // A failed start is shown and ends the program instead of leaving it half started.
+                Util.ShowWindowsErrorDialog(ex.Message, MessageBoxImage.Stop);
+                Shutdown(-1);
             }
         }
 
