@@ -510,6 +510,10 @@ namespace Welbetor.VZeroSettings.Screens.SettingsScreen.Views
         private void UpdateLimitsBySDP(int ch, int sdp)
         {
             string chName = $"CH{ch}";
+            // A channel with no input type has no entries from UpdateNumLimit; the stored limits
+            // apply to it.
+            if (!mTemporaryRangeDic.ContainsKey($"SH_{chName}"))
+                return;
 
             // Scale and bias limits are ±99999 multiplied by GetMagnification(-sdp). For example,
             // with sdp 2 both bounds are multiplied by GetMagnification(-2), so the allowed range
@@ -936,8 +940,8 @@ namespace Welbetor.VZeroSettings.Screens.SettingsScreen.Views
 
                 for (int ch = 1; ch <= Commons.Const.ChannelMax; ch++)
                 {
-                    // This relies on UpdateNumLimit having created the SH, SL and BIAS entries for
-                    // every channel. Show does that, but only when DataSource is not null.
+                    // Only channels for which UpdateNumLimit created the SH, SL and BIAS entries
+                    // (an input type is selected) are updated.
                     UpdateLimitsByCurrnetSDP(ch);
                 }
 
