@@ -214,7 +214,7 @@ namespace Welbetor.VZeroSettings.Commons
             },
             {
                 /* Range 26 */
-                25, new InputSignalType(25,InputSignalType.SignalType.TC, new SignalRange(SignalRange.UnitType.Celsius, 1, 0.0M,2315.0M), new SignalRange(SignalRange.UnitType.Fahrenheit, 1,-32.0M,4199.00M))
+                25, new InputSignalType(25,InputSignalType.SignalType.TC, new SignalRange(SignalRange.UnitType.Celsius, 1, 0.0M,2315.0M), new SignalRange(SignalRange.UnitType.Fahrenheit, 1,32.0M,4199.00M))
             },
             {
                 /* Range 27  PT100 -200～850℃  */

@@ -31,9 +31,9 @@ namespace Welbetor.VZeroSettings.Commons
         /// </summary>
         public string TagName
         {
-            // A disabled tab with an empty tag shows the localized default tag text; an enabled
-            // tab always shows the stored tag, even when empty.
-            get => this.TabItemIsEnabled || this.mTag != ""
+            // A disabled tab with an empty (or unset) tag shows the localized default tag text; an
+            // enabled tab always shows the stored tag, even when empty.
+            get => this.TabItemIsEnabled || !string.IsNullOrEmpty(this.mTag)
                 ? this.mTag
                 : Framework.GetString("Common.DefaultTagStrings");
             // Only this setter raises the change event for TagName, so toggling TabItemIsEnabled

@@ -278,10 +278,12 @@ namespace Welbetor.VZeroSettings.Commons {
             byte[] temp = src;
             //変換できないかもしれない部分はtry-catchで!
             try {
-                // Array.Reverse changes the caller's array in place, and temp is the same array.
+                // A copy is reversed, so the caller's array stays as it is; temp is the same copy.
                 // With big-endian data, {0x12,0x34} becomes {0x34,0x12}, which BitConverter reads
                 // as 0x1234 on a little-endian host.
                 if (IsBigEndianData) {
+                    src = (byte[])src.Clone();
+                    temp = src;
                     Array.Reverse(src);
                 }
 

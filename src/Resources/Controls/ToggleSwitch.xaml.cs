@@ -126,9 +126,9 @@ namespace Welbetor.VZeroSettings.Resources.Controls
                 // Docking the knob to the right edge shows the on position; the off branch docks
                 // it back to the left.
                 DockPanel.SetDock(tgl.uiEllipseToggle, Dock.Right);
-                // When on, the track color depends on IsEnabled. When off, it uses the off color
-                // whatever the enabled state, while UserControl_IsEnabledChanged shows the disable
-                // color for every disabled switch.
+                // The track color depends on IsEnabled, on or off, as in
+                // UserControl_IsEnabledChanged, which shows the disable color for every disabled
+                // switch.
                 if (tgl.IsEnabled)
                 {
                     tgl.uiBorderTrack.Background = OnColor;
@@ -143,7 +143,7 @@ namespace Welbetor.VZeroSettings.Resources.Controls
                 tgl.OffLabel.Visibility = Visibility.Visible;
                 tgl.OnLabel.Visibility = Visibility.Hidden;
                 DockPanel.SetDock(tgl.uiEllipseToggle, Dock.Left);
-                tgl.uiBorderTrack.Background = OffColor;
+                tgl.uiBorderTrack.Background = tgl.IsEnabled ? OffColor : DisableColor;
             }
 
             tgl.IsOnChanged?.Invoke(tgl, new EventArgs()); // IsOnChangedイベントを上位コンポーネントに伝達
