@@ -1,3 +1,5 @@
+using System.Reflection;
+using System.Runtime.Serialization;
 using Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusRTU;
 using Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusTCP;
 using Xunit;
@@ -25,6 +27,18 @@ namespace Welbetor.VZeroSettings.Tests
 
             var exception = new ModbusRtuLibClass.ModbusRtuDu(new byte[] { 0x01, 0x83, 0x02, 0xAA, 0xBB });
             Assert.Equal(new byte[] { 0x01, 0x83 }, exception.GetData());
+        }
+
+        [Fact]
+        public void RtuResponseSize_InputRegisterReply_ByByteCount_WriteCoilsEcho_IsEightBytes()
+        {
+            // The constructor reaches Framework; CalcResponseSize reads only the bytes it is given.
+            var rtu = FormatterServices.GetUninitializedObject(typeof(ModbusRtuLibClass));
+            var size = typeof(ModbusRtuLibClass).GetMethod("CalcResponseSize", BindingFlags.NonPublic | BindingFlags.Instance);
+            // Function 4 with byte count 4: 3 + 4 + 2 CRC bytes.
+            Assert.Equal(9, size.Invoke(rtu, new object[] { new byte[] { 0x01, 0x04, 0x04, 0x12 }, 4 }));
+            // Function 15 echoes start and quantity: 01 0F 00 00 00 0A plus CRC.
+            Assert.Equal(8, size.Invoke(rtu, new object[] { new byte[] { 0x01, 0x0F, 0x00, 0x00 }, 4 }));
         }
 
         [Fact]

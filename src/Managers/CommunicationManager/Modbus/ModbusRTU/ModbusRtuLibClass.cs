@@ -595,16 +595,20 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusRTU
 
             switch (functionCode)
             {
+                case FunctionCode1:
+                case FunctionCode2:
                 case FunctionCode3:
+                case FunctionCode4:
                     // Address, function and byte count, then data[2] data bytes, then CRC. For
                     // example, 10 registers give byte count 20, so 3 + 20 + 2 = 25.
                     return 3 + data[2] + 2;
+                case FunctionCode15:
                 case FunctionCode16:
-                    // A function 16 echo is address, function, start (2), quantity (2) and CRC
-                    // (2), 8 bytes in all.
+                    // A function 15 or 16 echo is address, function, start (2), quantity (2) and
+                    // CRC (2), 8 bytes in all.
                     return 8;
-                // Only function 3 and 16 replies are sized. Any other function code ends the
-                // receive with -1.
+                // Only replies to the read and write requests built here are sized. Any other
+                // function code ends the receive with -1.
                 default:
                     return -1;
             }
