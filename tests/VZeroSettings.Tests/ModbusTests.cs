@@ -2,6 +2,7 @@ using System.Reflection;
 using System.Runtime.Serialization;
 using Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusRTU;
 using Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusTCP;
+using Welbetor.VZeroSettings.Managers.LogManager;
 using Xunit;
 
 namespace Welbetor.VZeroSettings.Tests
@@ -50,6 +51,25 @@ namespace Welbetor.VZeroSettings.Tests
 
             var exception = new ModbusTcpLibClass.ModbusTcpAdu(new byte[] { 0x00, 0x07, 0x00, 0x00, 0x00, 0x03, 0x01, 0x83, 0x02 });
             Assert.Equal(new byte[] { 0x02 }, exception.GetData());
+        }
+
+        [Fact]
+        public void TcpRead_RefusedWithNullBuffer_ReturnsArgumentError()
+        {
+            var tcp = NewTcp();
+            byte[] buffer = null;
+            Assert.Equal((int)Managers.CommunicationManager.Result.Argument_Error, tcp.ReadModbusTcp(1, (byte)Managers.CommunicationManager.Modbus.ModbusCommon.DataType.HoldingRegisters, 0, 0, ref buffer));
+        }
+
+        /// <summary>
+        /// A TCP client built without its constructor, which reaches Framework; the logger is a
+        /// LogManager at the low log level, which records no debug lines.
+        /// </summary>
+        private static ModbusTcpLibClass NewTcp()
+        {
+            var tcp = (ModbusTcpLibClass)FormatterServices.GetUninitializedObject(typeof(ModbusTcpLibClass));
+            typeof(ModbusTcpLibClass).GetField("_logger", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(tcp, FormatterServices.GetUninitializedObject(typeof(LogManager)));
+            return tcp;
         }
     }
 }

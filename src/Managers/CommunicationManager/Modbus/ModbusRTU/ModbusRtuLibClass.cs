@@ -188,14 +188,14 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusRTU
 
         /// <summary>
         /// refReadBuffer is replaced only when a frame arrived. On failure the caller's array is
-        /// kept, and it is logged as is.
+        /// kept, and it is logged as is (a null array as empty).
         /// </summary>
         public int ReadModbusRtu(byte dataType, int startAddress, int dataLength, ref byte[] refReadBuffer, byte slaveAddress)
         {
             this._logger.DebugLog("start");
             this._logger.DebugLog($"dataType = {dataType} / startAddress = {startAddress} / dataLength = {dataLength}");
             int result = ReadProcModbusRtu(slaveAddress, dataType, startAddress, dataLength, ref refReadBuffer);
-            this._logger.DebugLog("readBuffer = " + BitConverter.ToString(refReadBuffer));
+            this._logger.DebugLog("readBuffer = " + BitConverter.ToString(refReadBuffer ?? new byte[0]));
             this._logger.DebugLog("result = " + result);
             return result;
         }

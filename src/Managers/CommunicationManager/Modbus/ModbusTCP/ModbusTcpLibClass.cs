@@ -297,7 +297,7 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusTCP
 
             int result = ReadProcModbusTcp(dataType, startAddress, dataLength, ref refReadBuffer, slaveId);
 
-            _logger.DebugLog("readBuffer = " + BitConverter.ToString(refReadBuffer));
+            _logger.DebugLog("readBuffer = " + BitConverter.ToString(refReadBuffer ?? new byte[0]));
             _logger.DebugLog("result = " + result.ToString());
             return result;
         }
@@ -306,11 +306,11 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusTCP
         {
             _logger.DebugLog("start");
             _logger.DebugLog($"dataType = {dataType} / startAddress = {startAddress} / dataLength = {dataLength} / slaveId = {slaveId}");
-            _logger.DebugLog("writeBuffer = " + BitConverter.ToString(writeBuffer));
+            _logger.DebugLog("writeBuffer = " + BitConverter.ToString(writeBuffer ?? new byte[0]));
 
             int result = WriteProcModbusTcp(dataType, startAddress, dataLength, writeBuffer, ref refResponseBuffer, slaveId);
 
-            _logger.DebugLog("responseBuffer = " + BitConverter.ToString(refResponseBuffer));
+            _logger.DebugLog("responseBuffer = " + BitConverter.ToString(refResponseBuffer ?? new byte[0]));
             _logger.DebugLog("result = " + result.ToString());
             return result;
         }
