@@ -1,5 +1,10 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.Serialization;
+using System.Threading;
+using System.Threading.Tasks;
 using Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusRTU;
 using Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusTCP;
 using Welbetor.VZeroSettings.Managers.LogManager;
@@ -12,6 +17,8 @@ namespace Welbetor.VZeroSettings.Tests
     /// </summary>
     public class ModbusTests
     {
+        private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+
         [Fact]
         public void CalcCrc_ReadRequest_GivesKnownCrc()
         {
@@ -35,7 +42,7 @@ namespace Welbetor.VZeroSettings.Tests
         {
             // The constructor reaches Framework; CalcResponseSize reads only the bytes it is given.
             var rtu = FormatterServices.GetUninitializedObject(typeof(ModbusRtuLibClass));
-            var size = typeof(ModbusRtuLibClass).GetMethod("CalcResponseSize", BindingFlags.NonPublic | BindingFlags.Instance);
+            var size = typeof(ModbusRtuLibClass).GetMethod("CalcResponseSize", Private);
             // Function 4 with byte count 4: 3 + 4 + 2 CRC bytes.
             Assert.Equal(9, size.Invoke(rtu, new object[] { new byte[] { 0x01, 0x04, 0x04, 0x12 }, 4 }));
             // Function 15 echoes start and quantity: 01 0F 00 00 00 0A plus CRC.
@@ -61,15 +68,62 @@ namespace Welbetor.VZeroSettings.Tests
             Assert.Equal((int)Managers.CommunicationManager.Result.Argument_Error, tcp.ReadModbusTcp(1, (byte)Managers.CommunicationManager.Modbus.ModbusCommon.DataType.HoldingRegisters, 0, 0, ref buffer));
         }
 
+        [Fact]
+        public void TcpResponse_TimeoutZero_WaitsForALateReply()
+        {
+            WithDevice((tcp, device) =>
+            {
+                tcp.SettingModbusTcp(0, 0);
+                var reply = new byte[] { 0x00, 0x07, 0x00, 0x00, 0x00, 0x05, 0x01, 0x03, 0x02, 0x12, 0x34 };
+                Task.Run(() => { Thread.Sleep(200); device.Write(reply, 0, reply.Length); });
+                Assert.Equal(new byte[] { 0x12, 0x34 }, GetResponseAdu(tcp, 7).GetData());
+            });
+        }
+
+        /// <summary>Runs body with a TCP client connected to a local listener that stands for the device.</summary>
+        private static void WithDevice(Action<ModbusTcpLibClass, NetworkStream> body)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                using (var client = new TcpClient("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port))
+                using (var device = listener.AcceptTcpClient())
+                {
+                    body(NewTcp(client), device.GetStream());
+                }
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
         /// <summary>
         /// A TCP client built without its constructor, which reaches Framework; the logger is a
         /// LogManager at the low log level, which records no debug lines.
         /// </summary>
-        private static ModbusTcpLibClass NewTcp()
+        private static ModbusTcpLibClass NewTcp(TcpClient client = null)
         {
             var tcp = (ModbusTcpLibClass)FormatterServices.GetUninitializedObject(typeof(ModbusTcpLibClass));
-            typeof(ModbusTcpLibClass).GetField("_logger", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(tcp, FormatterServices.GetUninitializedObject(typeof(LogManager)));
+            typeof(ModbusTcpLibClass).GetField("_logger", Private).SetValue(tcp, FormatterServices.GetUninitializedObject(typeof(LogManager)));
+            typeof(ModbusTcpLibClass).GetField("_settingLock", Private).SetValue(tcp, new object());
+            typeof(ModbusTcpLibClass).GetField("_tcpClientInstance", Private).SetValue(tcp, client);
             return tcp;
+        }
+
+        /// <summary>Sends a read of one holding register under the given transaction id and waits for its reply.</summary>
+        private static ModbusTcpLibClass.ModbusTcpAdu GetResponseAdu(ModbusTcpLibClass tcp, ushort transactionId)
+        {
+            var request = new byte[] { 0x00, (byte)transactionId, 0x00, 0x00, 0x00, 0x06, 0x01, 0x03, 0x00, 0x00, 0x00, 0x01 };
+            try
+            {
+                return (ModbusTcpLibClass.ModbusTcpAdu)typeof(ModbusTcpLibClass).GetMethod("GetResponseAdu", Private).Invoke(tcp, new object[] { transactionId, request });
+            }
+            catch (TargetInvocationException e)
+            {
+                throw e.InnerException;
+            }
         }
     }
 }

@@ -833,7 +833,8 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusTCP
                     while (state.IsCompleted == false)
                     {
                         //指定した[ms]だけ経過すると、リトライかタイムアウトする。
-                        if (sw.ElapsedMilliseconds > timeout)
+                        // Timeout.Infinite (a set timeout of 0) waits for the reply without resending.
+                        if (timeout != Timeout.Infinite && sw.ElapsedMilliseconds > timeout)
                         {
                             sw.Stop();
 
