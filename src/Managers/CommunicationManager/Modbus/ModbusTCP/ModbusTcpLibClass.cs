@@ -839,7 +839,7 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusTCP
                             sw.Stop();
 
                             //リトライする回数かどうか。リトライする回数でなければ、リトライアウトとする
-                            if (retried > retryCount)
+                            if (retried >= retryCount)
                             {
                                 throw new RetryOutException();
                             }
