@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Runtime.Serialization;
 using System.Threading;
 using System.Threading.Tasks;
+using Welbetor.VZeroSettings.Managers.CommunicationManager;
 using Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusRTU;
 using Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusTCP;
 using Welbetor.VZeroSettings.Managers.LogManager;
@@ -76,6 +77,19 @@ namespace Welbetor.VZeroSettings.Tests
                 tcp.SettingModbusTcp(0, 0);
                 var reply = new byte[] { 0x00, 0x07, 0x00, 0x00, 0x00, 0x05, 0x01, 0x03, 0x02, 0x12, 0x34 };
                 Task.Run(() => { Thread.Sleep(200); device.Write(reply, 0, reply.Length); });
+                Assert.Equal(new byte[] { 0x12, 0x34 }, GetResponseAdu(tcp, 7).GetData());
+            });
+        }
+
+        [Fact]
+        public void TcpResponse_AfterARetryOut_NextRequestGetsItsReply()
+        {
+            WithDevice((tcp, device) =>
+            {
+                tcp.SettingModbusTcp(1, 100);
+                Assert.Throws<RetryOutException>(() => GetResponseAdu(tcp, 6));
+                var reply = new byte[] { 0x00, 0x07, 0x00, 0x00, 0x00, 0x05, 0x01, 0x03, 0x02, 0x12, 0x34 };
+                device.Write(reply, 0, reply.Length);
                 Assert.Equal(new byte[] { 0x12, 0x34 }, GetResponseAdu(tcp, 7).GetData());
             });
         }

@@ -51,6 +51,11 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusTCP
         #region Variable
 
         private TcpClient _tcpClientInstance;
+        /// <summary>
+        /// The receive a request left posted when it gave up; the next request takes it over, so
+        /// the bytes it catches are not lost. Its buffer is its AsyncState.
+        /// </summary>
+        private IAsyncResult _pendingReceive;
         internal struct MBAPHeader
         {
             public ushort TransactionIdentifier;
@@ -214,6 +219,7 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusTCP
                             (this as ModbusTcpEx).ClientInstance = _tcpClientInstance;
                         }
 
+                        _pendingReceive = null;
                         _instanceState = State.WaitingSendCommand;
                         result = (int)Result.OK;
                     }
@@ -828,8 +834,10 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusTCP
 
                     // Receives asynchronously and polls for completion, so a timeout here only
                     // resends and never aborts the socket read; the pending receive stays posted
-                    // across resends.
-                    var state = _tcpClientInstance.Client.BeginReceive(recv, 0, recv.Length, SocketFlags.None, null, null);
+                    // across resends, and after a retry-out it is kept for the next request.
+                    var state = _pendingReceive ?? _tcpClientInstance.Client.BeginReceive(recv, 0, recv.Length, SocketFlags.None, null, recv);
+                    _pendingReceive = state;
+                    recv = (byte[])state.AsyncState;
                     while (state.IsCompleted == false)
                     {
                         //指定した[ms]だけ経過すると、リトライかタイムアウトする。
@@ -865,6 +873,7 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusTCP
                         throw new SocketException((int)SocketError.Disconnecting);
                     }
 
+                    _pendingReceive = null;
                     //得られた受信バイト数
                     var readBytesNo = _tcpClientInstance.Client.EndReceive(state);
 
