@@ -85,11 +85,12 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusRTU
                     }
                     else
                     {
-                        // An existing instance keeps its earlier port name and baud rate, so port
-                        // and speed are ignored here. Only a disconnect, which disposes and nulls
-                        // the port, lets new values take effect.
+                        // An existing instance is left closed by a failed open; it takes the new
+                        // port name and baud rate before it is opened again.
                         if (this._rtuSerialPortInstance != null)
                         {
+                            this._rtuSerialPortInstance.PortName = port;
+                            this._rtuSerialPortInstance.BaudRate = speed;
                             this._rtuSerialPortInstance.Open();
                         }
                         else
