@@ -1280,6 +1280,11 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager
                     rate = rate + 10;
                 }
             }
+            // The rest of a record split at the end of the last block goes into the next block.
+            if ( !string.IsNullOrEmpty( text ) && ( !this.ChangeBlock() || !this.SendFirmwareData( text ) ) )
+            {
+                return false;
+            }
             if ( !this.FinishFirmwareUpdateData() )
             {
                 return false;
