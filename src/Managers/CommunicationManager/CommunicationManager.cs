@@ -506,7 +506,7 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager
                 this.IsConnectiong = false;
 
                 //認証
-                ret = this.Collate( settingsManager.UserID, settingsManager.Password );
+                ret = ret && this.Collate( settingsManager.UserID, settingsManager.Password );
 
                 if ( ret )
                 {
