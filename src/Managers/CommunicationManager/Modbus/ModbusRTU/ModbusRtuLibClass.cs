@@ -15,7 +15,7 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusRTU
     /// <summary>
     /// Modbus RTU master over one SerialPort. Only one request may be in flight: each read or write
     /// moves _instanceState to WaitingResponse under _stateLock and returns it to
-    /// WaitingSendCommand in a finally block.
+    /// WaitingSendCommand in a finally block, unless a disconnect meanwhile left it unconnected.
     /// </summary>
     public class ModbusRtuLibClass
     {
@@ -312,7 +312,10 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusRTU
                 // forever.
                 lock (this._stateLock)
                 {
-                    this._instanceState = State.WaitingSendCommand;
+                    if (this._instanceState == State.WaitingResponse)
+                    {
+                        this._instanceState = State.WaitingSendCommand;
+                    }
                 }
                 if(requestCommand != null)
                 {
@@ -419,7 +422,10 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusRTU
             {
                 lock (this._stateLock)
                 {
-                    this._instanceState = State.WaitingSendCommand;
+                    if (this._instanceState == State.WaitingResponse)
+                    {
+                        this._instanceState = State.WaitingSendCommand;
+                    }
                 }
                 if (requestCommand != null)
                 {

@@ -483,7 +483,10 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusTCP
                 // 何が起きても受信処理中状態を解除し、次のコマンド送信を受け入れ状態へ戻す.
                 lock (_stateLock)
                 {
-                    _instanceState = State.WaitingSendCommand;
+                    if (_instanceState == State.WaitingResponse)
+                    {
+                        _instanceState = State.WaitingSendCommand;
+                    }
                 }
 
                 if (requestCommand != null)
@@ -636,7 +639,10 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusTCP
                 // 何が起きても送受信処理中状態を解除し、次のコマンド送信を受け入れ状態へ戻す.
                 lock (_stateLock)
                 {
-                    _instanceState = State.WaitingSendCommand;
+                    if (_instanceState == State.WaitingResponse)
+                    {
+                        _instanceState = State.WaitingSendCommand;
+                    }
                 }
                 if (requestCommand != null)
                 {
