@@ -1373,11 +1373,10 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager
 
                         // The receive socket is static and shared across instances. It is made
                         // once and reused until StopSearchResultReceiving or Dispose sets it back
-                        // to null.
+                        // to null. Its one receive loop starts here and re-arms itself.
                         UDPRecvClient = new UdpClient( new IPEndPoint( IPAddress.Any, recvPort ) );
+                        UDPRecvClient.BeginReceive( UDPCallBack, null );
                     }
-
-                    UDPRecvClient.BeginReceive( UDPCallBack, null );
 
                     using ( UdpClient sender = new UdpClient( new IPEndPoint( IPAddress.Any, sendPort ) ) )
                     {
