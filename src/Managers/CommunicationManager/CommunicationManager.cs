@@ -1449,11 +1449,14 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager
             if ( !disposedValue )
             {
                 //通信終了
-                if ( UDPRecvClient != null )
+                lock ( mLock )
                 {
-                    UDPRecvClient.Close();
-                    UDPRecvClient.Dispose();
-                    UDPRecvClient = null;
+                    if ( UDPRecvClient != null )
+                    {
+                        UDPRecvClient.Close();
+                        UDPRecvClient.Dispose();
+                        UDPRecvClient = null;
+                    }
                 }
 
 
