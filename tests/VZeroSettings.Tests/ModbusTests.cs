@@ -51,6 +51,21 @@ namespace Welbetor.VZeroSettings.Tests
         }
 
         [Fact]
+        public void RtuWriteProc_AfterARefusedWrite_TheNextIsNotBusy()
+        {
+            var rtu = FormatterServices.GetUninitializedObject(typeof(ModbusRtuLibClass));
+            typeof(ModbusRtuLibClass).GetField("_logger", Private).SetValue(rtu, FormatterServices.GetUninitializedObject(typeof(LogManager)));
+            typeof(ModbusRtuLibClass).GetField("_stateLock", Private).SetValue(rtu, new object());
+            var state = typeof(ModbusRtuLibClass).GetField("_instanceState", Private);
+            state.SetValue(rtu, Enum.ToObject(state.FieldType, 1)); // WaitingSendCommand: connected
+            var write = typeof(ModbusRtuLibClass).GetMethod("WriteProcModbusRtu", Private);
+            // Two registers need 4 bytes; 3 are refused before anything is sent.
+            var args = new object[] { (byte)1, Commons.Const.CommonConst.ReadDataType.HREG, 0, 2, new byte[3], null };
+            Assert.Equal((int)Commons.Const.CommonConst.Result.Argument_Error, write.Invoke(rtu, args));
+            Assert.Equal((int)Commons.Const.CommonConst.Result.Argument_Error, write.Invoke(rtu, args));
+        }
+
+        [Fact]
         public void TcpAdu_RegisterReply_GivesDataBytes_ExceptionReply_GivesExceptionCode()
         {
             var reply = new ModbusTcpLibClass.ModbusTcpAdu(new byte[] { 0x00, 0x07, 0x00, 0x00, 0x00, 0x07, 0x01, 0x03, 0x04, 0x12, 0x34, 0x56, 0x78 });

@@ -521,6 +521,16 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusRTU
                 this._logger.DebugLog(e.ToString() + ":" + e.Message);
                 return (int)ModbusRTUResult.Argument_Error;
             }
+            finally
+            {
+                lock (this._stateLock)
+                {
+                    if (this._instanceState == State.WaitingResponse)
+                    {
+                        this._instanceState = State.WaitingSendCommand;
+                    }
+                }
+            }
         }
 
         /// <summary>
