@@ -6,7 +6,7 @@ namespace Welbetor.VZeroSettings.Managers.ScreenManager
 {
     public partial class CalibrationConfirmDialog : Window
     {
-        public MessageBoxResult Result { get; set; } = MessageBoxResult.OK;
+        public MessageBoxResult Result { get; set; } = MessageBoxResult.Cancel;
 
         public CalibrationConfirmDialog()
         {
@@ -14,8 +14,8 @@ namespace Welbetor.VZeroSettings.Managers.ScreenManager
         }
 
         /// <summary>
-        /// Modal. Returns OK only through the OK button; the title-bar close and Cancel both give
-        /// Cancel.
+        /// Modal. Returns OK only through the OK button; the title-bar close, Cancel and any other
+        /// way of closing (Alt+F4, for example) give Cancel.
         /// </summary>
         public MessageBoxResult ShowCalibrationConfirmDialog()
         {

@@ -16,7 +16,7 @@ namespace Welbetor.VZeroSettings.Managers.ScreenManager
         private Mode mDialogMode;
 
         public string DialogTitle { get; set; } = string.Empty;
-        public MessageBoxResult Result { get; set; } = MessageBoxResult.OK;
+        public MessageBoxResult Result { get; set; } = MessageBoxResult.Cancel;
 
         public CalibrationDialog()
         {
@@ -70,13 +70,13 @@ namespace Welbetor.VZeroSettings.Managers.ScreenManager
             this.uiLine3Desc.Content = Calibrator.ValueMaskString;
             this.uiLine4Desc.Content = Calibrator.ValueMaskString;
             // ShowDialog blocks until a button closes the window. Result then holds OK or Cancel,
-            // and OK if closed any other way.
+            // and Cancel if closed any other way.
             this.ShowDialog();
             return this.Result;
         }
 
         /// <summary>
-        /// Closes without touching Result, so it keeps its current value, OK unless set earlier.
+        /// Closes without touching Result, so it keeps its current value, Cancel unless set earlier.
         /// </summary>
         private void btnClose_Click(object sender, RoutedEventArgs e)
         {

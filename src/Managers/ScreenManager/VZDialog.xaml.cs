@@ -11,7 +11,7 @@ namespace Welbetor.VZeroSettings.Managers.ScreenManager
         public string DialogTitle { get; set; } = string.Empty;
 
         /// <summary> ダイアログボタン押下結果 </summary>
-        public MessageBoxResult Result { get; set; } = MessageBoxResult.OK;
+        public MessageBoxResult Result { get; set; } = MessageBoxResult.Cancel;
 
         #region 入力パラメータ
 
@@ -27,8 +27,8 @@ namespace Welbetor.VZeroSettings.Managers.ScreenManager
         /// <summary> コンストラクタ </summary>
         public VZDialog()
         {
-            // Result starts as OK, so a dialog closed in any way other than its three buttons
-            // reports OK.
+            // Result starts as Cancel, so a dialog closed in any way other than its three buttons
+            // reports Cancel.
             this.InitializeComponent();
         }
 
