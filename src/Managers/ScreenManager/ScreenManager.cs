@@ -331,6 +331,11 @@ namespace Welbetor.VZeroSettings.Managers.ScreenManager
                     // is settled before the first render.
                     progress.CancelMode = cancelButtonMode;
 
+                    // 進捗ダイアログをキャンセルさせたかの設定状態を解除する
+                    // Cleared here, before this method returns, so a worker that polls the flag
+                    // right after the call does not see the previous dialog's cancel.
+                    SetCancelFlag(false);
+
                     dialog = progress;
                 }
             );
@@ -345,9 +350,6 @@ namespace Welbetor.VZeroSettings.Managers.ScreenManager
                     // Queued with BeginInvoke because ShowDialog blocks; the caller gets the
                     // handle back at once and sends progress through UpdateProgressDialog.
                     ScreenManager.StartShowingDialog();
-
-                    // 進捗ダイアログをキャンセルさせたかの設定状態を解除する
-                    SetCancelFlag(false);
 
                     // A null cancel action falls back to CancelEventHandler, which sets the cancel
                     // flag and closes the dialog.
