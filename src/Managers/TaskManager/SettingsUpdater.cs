@@ -166,6 +166,11 @@ namespace Welbetor.VZeroSettings.Managers.TaskManager
 
             //変換を行うためのSDP情報の抽出
             var sdpDic = GetChAndSDPDic(list);
+            if (sdpDic == null)
+            {
+                error = Framework.GetString("Common.Message.InvalidFormat");
+                return false;
+            }
 
             //送信値の加工
             foreach (var item in list)
@@ -383,9 +388,9 @@ namespace Welbetor.VZeroSettings.Managers.TaskManager
                 System.Windows.Application.Current.Dispatcher.Invoke(() =>
                 {
                     item = src.Find(n => n.ItemID == destId);
-                    // Runs before the null check, so a missing SDP item throws here rather than
-                    // reaching the return null below.
-                    val = int.Parse(item.InputedValue);
+                    // A missing SDP item, or one whose value is not a whole number, is treated as
+                    // missing, so it reaches the return null below instead of throwing here.
+                    if (item != null && !int.TryParse(item.InputedValue, out val)) item = null;
                 });
 
                 if (item == null)
