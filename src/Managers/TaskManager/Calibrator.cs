@@ -595,6 +595,10 @@ namespace Welbetor.VZeroSettings.Managers.TaskManager
             bool Timout = true;  //初期状態はタイムアウトとして抜ける
             byte progress = 0;
             object state;
+            // ResultArgs is shared by every step and run, so an error code left by an earlier one
+            // is cleared here; otherwise a step that reaches its status at the first poll would
+            // be judged by that old code.
+            ResultArgs.ErrorCode = CalibrationResultCode.Success;
 
             for (int i = 0; i < checkCount; i++)
             {
