@@ -828,14 +828,14 @@ namespace Welbetor.VZeroSettings.Managers.TaskManager
         private void PostCancelInProgress()
         {
             // The flag is raised before the dialog closes so the polling loop stops at its next
-            // check. The finished event is raised here with Canceled.
+            // check. The finished event is not raised here: the step that sees the flag ends
+            // through PostErrorFinished, which raises it once with Canceled.
             ScreenManager.ScreenManager.SetCancelFlag(true); // キャンセルフラグオン
 
             // ダイアログを閉じて処理終了
             ScreenManager.ScreenManager.AbortProgressDialog();
 
             ResultArgs.Status = TaskStatus.Canceled;
-            CalibrationFinishedHandler?.Invoke(this, ResultArgs);
 
         }
 
