@@ -278,9 +278,10 @@ namespace Welbetor.VZeroSettings.Managers.TaskManager
 			// 表示順に整列
 			resultList = new List<DiagnosisResult>(resultList.OrderBy(n => n.TimeStamp).ThenByDescending(n => n.Priority));
 			// 指定数以上あったらリストを減らす
+			// The list runs oldest first, so its tail holds the newest entries that are kept.
 			if (resultList.Count > Commons.Const.DiagnosisShowMax)
 			{
-				resultList = resultList.GetRange(0, Commons.Const.DiagnosisShowMax);
+				resultList = resultList.GetRange(resultList.Count - Commons.Const.DiagnosisShowMax, Commons.Const.DiagnosisShowMax);
 			}
 			// The list is replaced, not changed in place, so a reader holding the old reference
 			// sees a consistent list. ListUpdate is raised on the timer or worker thread, not the
