@@ -273,12 +273,13 @@ namespace Welbetor.VZeroSettings.Managers.TaskManager
                 // 初期化指示
                 short SetData = -2345;
 
-                // If the write fails, the dialog is closed, but the waits and updates below still
-                // run.
+                // If the write fails, the dialog is closed and the waits and updates below are
+                // skipped.
                 if (false == Framework.Instance.CommunicationManager.ParseAndWriteRegister("CALIB_INIT", SetData))
                 {
                     // ダイアログを閉じる
                     ScreenManager.ScreenManager.AbortProgressDialog();
+                    return;
                 }
 
                 // 電文送信したので一定時間待つ
