@@ -228,8 +228,8 @@ using Welbetor.VZeroSettings.Managers.SettingsManager;
 
                 //バッファを初期化
                 DataTimer.Interval = samplingSpan;
-                // The timer is stopped here so that no tick can dequeue from a queue while it is
-                // being replaced.
+                // Stopping the timer starts no new tick; a tick already running holds DataLock
+                // while it uses the queues, and the queues are replaced under the same lock.
                 InitializeDataBuffer(samplingNum);
 
                 //カウントダウンを再開
@@ -302,7 +302,10 @@ using Welbetor.VZeroSettings.Managers.SettingsManager;
             if (Framework.Instance.CommunicationManager.ReadRegister(
                 Const.DATA_HEAD_ID, Const.READ_LENGTH, out data) == true)
             {
-                ParseDataList(data);
+                lock (DataLock)
+                {
+                    ParseDataList(data);
+                }
             }
             
             lock (DataLock)
@@ -395,13 +398,15 @@ using Welbetor.VZeroSettings.Managers.SettingsManager;
                 overStatusQueue.Add(statusItem);
             }
 
-            TempQueue = tempQueue.ToArray();
-            OverStatusQueue = overStatusQueue.ToArray();
-
             //実際バインドされるハンドルは、集約した配列メンバになるので
             //ロックはかけるものの、処理負荷軽減と剥き出しの動的配列に対してロックをかけない為の集約方針とする
             lock (DataLock)
             {
+                // The queues are swapped under the lock too, so a running tick never sees new
+                // queues with old buffers.
+                TempQueue = tempQueue.ToArray();
+                OverStatusQueue = overStatusQueue.ToArray();
+
                 var tempArr = new List<double[]>();
                 for (int i = 0; i < Commons.Const.ChannelMax; i++)
                 {
