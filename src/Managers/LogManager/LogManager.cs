@@ -112,11 +112,14 @@ namespace Welbetor.VZeroSettings.Managers.LogManager
             if ((LogLevel == LOGLV_LOW) & (isOk)) return;
 
             // While monitoring, entries go to the memory buffer and reach com.log only on the next
-            // flush.
-            if (this.IsMemoryLog)
+            // flush. The flag is read under the flush lock, so no entry lands after the final flush.
+            lock (mMemoryLogLock)
             {
-                MoniterLog(isSend, isOk, type, data, description);
-                return;
+                if (this.IsMemoryLog)
+                {
+                    MoniterLog(isSend, isOk, type, data, description);
+                    return;
+                }
             }
 
             var comlog = CreateComlog(isSend, isOk, type, data, description);
@@ -181,15 +184,19 @@ namespace Welbetor.VZeroSettings.Managers.LogManager
 
         /// <summary>
         /// The timer is stopped before the final flush so the two flushes do not run at once;
-        /// memory logging is switched off only after the buffer is written.
+        /// memory logging is switched off only after the buffer is written, under the same lock
+        /// as the flush, which ComLog also takes.
         /// </summary>
         public void StopMoniteringLog()
         {
             mLogFlushTimer.Stop();
 
-            // com.logファイルにログを書き込む。
-            LogFlushTimer_Elapsed(null, null);
-            IsMemoryLog = false;
+            lock (mMemoryLogLock)
+            {
+                // com.logファイルにログを書き込む。
+                LogFlushTimer_Elapsed(null, null);
+                IsMemoryLog = false;
+            }
         }
         #endregion
 
