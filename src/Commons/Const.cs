@@ -291,8 +291,6 @@ namespace Welbetor.VZeroSettings.Commons
             public const byte FunctionCode15 = Managers.CommunicationManager.Modbus.ModbusRTU.FrameFormat.Request.WriteMultipleCoils.FUNCTION_CODE;
             public const byte FunctionCode16 = Managers.CommunicationManager.Modbus.ModbusRTU.FrameFormat.Request.WriteMultipleRegisters.FUNCTION_CODE;
             public const byte FunctionCode17 = Managers.CommunicationManager.Modbus.ModbusRTU.FrameFormat.Request.ReportSlaveID.FUNCTION_CODE;
-            public const byte Fc15_ioSingleWrite = FunctionCode15;
-            public const byte Fc16_ioMultipleWrite = FunctionCode16;
         }
     }
 }

@@ -28,7 +28,7 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusRTU
         /// <summary>
         /// ライトの応答メッセージのサイズ
         /// </summary>
-        public const int WRITE_RESPONCE_SIZE = 6;
+        public const int WRITE_RESPONSE_SIZE = 6;
 
         /// <summary>
         /// リードの応答メッセージを確認するのに必要な部分のサイズ。
@@ -111,10 +111,9 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusRTU
                 public const ushort STARTING_ADDRESS_MAX_VALUE = 0xFFFF;
 
                 /// <summary>
-                /// The minimum keeps a zero-length write from being sent; the name differs from the
-                /// TCP counterpart, so references must use this spelling.
+                /// The minimum keeps a zero-length write from being sent.
                 /// </summary>
-                public const ushort QUANTITY_OF_REGISTERS_MIN_VALUR = 0x0001; // 1 (0x0001) 〜　123 (0x007B)
+                public const ushort QUANTITY_OF_REGISTERS_MIN_VALUE = 0x0001; // 1 (0x0001) 〜　123 (0x007B)
                 public const ushort QUANTITY_OF_REGISTERS_MAX_VALUE = 0x007B;
             }
 

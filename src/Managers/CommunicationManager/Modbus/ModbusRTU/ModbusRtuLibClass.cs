@@ -69,7 +69,7 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusRTU
             this._logger.DebugLog("start");
             this._logger.DebugLog($"speed = {speed} / port = {port}");
             int result = -1;
-            string exception = null;
+            string errorMessage = null;
             try
             {
                 lock (this._stateLock)
@@ -115,11 +115,11 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusRTU
             {
                 this._logger.DebugLog(e.ToString() + ":" + e.Message);
                 result = (int)ModbusRTUResult.COMM_Error;
-                exception = e.Message;
+                errorMessage = e.Message;
             }
             finally
             {
-                Framework.Instance.LogManager.ComLog(true, result == (int)ModbusRTUResult.OK, ComType.ModbusRtu, null, "Connect " + exception);
+                Framework.Instance.LogManager.ComLog(true, result == (int)ModbusRTUResult.OK, ComType.ModbusRtu, null, "Connect " + errorMessage);
             }
 
             this._logger.DebugLog("result = " + result);
@@ -220,7 +220,7 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusRTU
             byte[] requestCommand = null;
             int result = (int)ModbusRTUResult.COMM_Error;
             ModbusRtuDu refDu = null;
-            string exception = null;
+            string errorMessage = null;
 
             // Only holding registers and coils are writable. dataType is passed on to
             // MakeWriteRequest unconverted, because that method chooses function 15 or 16 itself.
@@ -248,7 +248,7 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusRTU
             {
                 // 123 registers is 246 data bytes, which still fits the one-byte byte-count field
                 // of the request.
-                if (dataLength < 1 || dataLength > 123)
+                if (dataLength < FrameFormat.Request.WriteMultipleRegisters.QUANTITY_OF_REGISTERS_MIN_VALUE || dataLength > FrameFormat.Request.WriteMultipleRegisters.QUANTITY_OF_REGISTERS_MAX_VALUE)
                 {
                     return (int)ModbusRTUResult.Argument_Error;
                 }
@@ -257,7 +257,7 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusRTU
             if (dataType == ReadDataType.COIL)
             {
                 // 1968 coils packs into 1968 / 8 = 246 bytes, the same one-byte byte-count limit.
-                if (dataLength < 1 || dataLength > 1968)
+                if (dataLength < FrameFormat.Request.WriteMultipleCoils.QUANTITY_OF_OUTPUTS_MIN_VALUE || dataLength > FrameFormat.Request.WriteMultipleCoils.QUANTITY_OF_OUTPUTS_MAX_VALUE)
                 {
                     return (int)ModbusRTUResult.Argument_Error;
                 }
@@ -302,7 +302,7 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusRTU
             }
             catch (Exception e)
             {
-                exception = e.Message;
+                errorMessage = e.Message;
                 result = (int)ModbusRTUResult.COMM_Error;
                 return result;
             }
@@ -319,11 +319,11 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusRTU
                 }
                 if(requestCommand != null)
                 {
-                    Framework.Instance.LogManager.ComLog(true, result == (int)ModbusRTUResult.OK, ComType.ModbusRtu, requestCommand, exception);
+                    Framework.Instance.LogManager.ComLog(true, result == (int)ModbusRTUResult.OK, ComType.ModbusRtu, requestCommand, errorMessage);
                 }
                 if (refDu != null)
                 {
-                    Framework.Instance.LogManager.ComLog(false, result == (int)ModbusRTUResult.OK, ComType.ModbusRtu, refDu.RawData, exception);
+                    Framework.Instance.LogManager.ComLog(false, result == (int)ModbusRTUResult.OK, ComType.ModbusRtu, refDu.RawData, errorMessage);
                 }
                 this._logger.DebugLog("responseBuffer = " + BitConverter.ToString(refResponseBuffer));
                 this._logger.DebugLog("result = " + result);
@@ -340,18 +340,18 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusRTU
         /// ポート送受信データ実行
         /// 応答処理
         /// </summary>
-        /// <param name="slaveAdress">スレーブアドレス</param>
+        /// <param name="slaveAddress">スレーブアドレス</param>
         /// <param name="dataType">アクセスデータタイプ</param>
         /// <param name="startAddress">アクセス開始アドレス</param>
         /// <param name="dataLength">アクセスリクエストデータ数</param>
         /// <param name="refReadBuffer">読み出しデータ格納配列</param>
         /// <returns>実行結果</returns>
-        private int ReadProcModbusRtu(byte slaveAdress, byte dataType, int startAddress, int dataLength, ref byte[] refReadBuffer)
+        private int ReadProcModbusRtu(byte slaveAddress, byte dataType, int startAddress, int dataLength, ref byte[] refReadBuffer)
         {
             byte[] requestCommand = null;
             ModbusRtuDu refDu = null;
             int result = (int)ModbusRTUResult.COMM_Error;
-            string exception = null;
+            string errorMessage = null;
 
             if (dataType == ReadDataType.COIL ||
                 dataType == ReadDataType.ISTS ||
@@ -393,7 +393,7 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusRTU
 
             try
             {
-                requestCommand = MakeReadRequest(slaveAdress, dataType, (ushort)startAddress, (ushort)dataLength);
+                requestCommand = MakeReadRequest(slaveAddress, dataType, (ushort)startAddress, (ushort)dataLength);
                 GetResponseDU(requestCommand, ref refDu);
                 // Reset because GetResponseDU may return -1 on a format or CRC error without
                 // setting refDu.
@@ -414,7 +414,7 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusRTU
             }
             catch (Exception e)
             {
-                exception = e.Message;
+                errorMessage = e.Message;
                 result = (int)ModbusRTUResult.COMM_Error;
                 return result;
             }
@@ -429,11 +429,11 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusRTU
                 }
                 if (requestCommand != null)
                 {
-                    Framework.Instance.LogManager.ComLog(true, result == (int)ModbusRTUResult.OK, ComType.ModbusRtu, requestCommand, exception);
+                    Framework.Instance.LogManager.ComLog(true, result == (int)ModbusRTUResult.OK, ComType.ModbusRtu, requestCommand, errorMessage);
                 }
                 if (refDu != null)
                 {
-                    Framework.Instance.LogManager.ComLog(false, result == (int)ModbusRTUResult.OK, ComType.ModbusRtu, refDu.RawData, exception);
+                    Framework.Instance.LogManager.ComLog(false, result == (int)ModbusRTUResult.OK, ComType.ModbusRtu, refDu.RawData, errorMessage);
                 }
             }
         }
@@ -447,7 +447,7 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusRTU
         /// ポート送受信データ実行
         /// 応答処理
         /// </summary>
-        /// <param name="slaveAdress">スレーブアドレス</param>
+        /// <param name="slaveAddress">スレーブアドレス</param>
         /// <param name="dataType">アクセスデータタイプ</param>
         /// <param name="startAddress">アクセス開始アドレス</param>
         /// <param name="dataLength">アクセスリクエストデータ数</param>
@@ -455,7 +455,7 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusRTU
         /// <param name="refResponseBuffer">応答データ格納配列</param>
         /// <returns>実行結果</returns>
         /// 
-        private int WriteProcModbusRtu(byte slaveAdress, byte dataType, int startAddress, int dataLength, byte[] writeBuffer, ref byte[] refResponseBuffer)
+        private int WriteProcModbusRtu(byte slaveAddress, byte dataType, int startAddress, int dataLength, byte[] writeBuffer, ref byte[] refResponseBuffer)
         {
             byte[] requestCommand = null;
 
@@ -491,7 +491,7 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusRTU
             try
             {
                 requestCommand = MakeWriteRequest(
-                    slaveAdress, ConvertFromDataTypeToFunctionCode(dataType),
+                    slaveAddress, ConvertFromDataTypeToFunctionCode(dataType),
                     (ushort)startAddress, (ushort)dataLength, writeBuffer);
 
                 ModbusRtuDu refDu = null;
@@ -539,7 +539,7 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusRTU
         /// Modlubus RTU リード処理に使用する
         /// リクエスト文字列を作成する。
         /// </summary>
-        /// <param name="slaveAdress">スレーブアドレス</param>
+        /// <param name="slaveAddress">スレーブアドレス</param>
         /// <param name="dataType">アクセスデータタイプ</param>
         /// <param name="startAddress">アクセス開始アドレス</param>
         /// <param name="dataLength">アクセスリクエストデータ数</param>
@@ -548,7 +548,7 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusRTU
         {
             // Frame layout: address, function, start (hi, lo), count (hi, lo), CRC. That is always
             // 8 bytes.
-            byte[] buffer = new byte[8];
+            byte[] buffer = new byte[FrameFormat.READ_REQUEST_SIZE];
             int count = 0;
 
             buffer[count++] = slaveAddress;
@@ -564,7 +564,7 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusRTU
             buffer[count++] = System.BitConverter.GetBytes(dataLength)[0];
 
             // The CRC covers every byte except the last two, which receive the CRC itself.
-            ushort crc = CalcCrc(buffer, buffer.Length - 2);
+            ushort crc = CalcCrc(buffer, buffer.Length - FrameFormat.CRC_SIZE);
             // CalcCrc returns the CRC byte-swapped. Taking index 1 and then index 0 puts the CRC
             // low byte first, as RTU frames require.
             buffer[count++] = System.BitConverter.GetBytes(crc)[1];
@@ -575,17 +575,17 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusRTU
         /// <summary>
         /// Modlubus RTU レスポンスリクエストコマンド
         /// </summary>
-        /// <param name="slaveAdress">スレーブアドレス</param>
+        /// <param name="slaveAddress">スレーブアドレス</param>
         /// <param name="dataType">データタイプ</param>
         /// <returns>リクエストコマンド文字列</returns>
         private static byte[] MakeSlaveRequest(byte slaveAddress, byte dataType)
         {
-            byte[] buffer = new byte[4];
+            byte[] buffer = new byte[FrameFormat.RtuFormat.SIZE];
             int count = 0;
 
             buffer[count++] = slaveAddress;
-            buffer[count++] = 0x11;
-            ushort crc = CalcCrc(buffer, buffer.Length - 2);
+            buffer[count++] = FunctionCode17;
+            ushort crc = CalcCrc(buffer, buffer.Length - FrameFormat.CRC_SIZE);
             buffer[count++] = System.BitConverter.GetBytes(crc)[1];
             buffer[count++] = System.BitConverter.GetBytes(crc)[0];
 
@@ -604,9 +604,9 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusRTU
             }
             // A function code with the high bit set is an exception reply: address, function,
             // exception code and 2 CRC bytes, 5 in all.
-            if (data[1] >= 0x80) //Exception response
+            if (data[1] >= FrameFormat.Response.EXCEPTION_CODE_OFFSET) //Exception response
             {
-                return 5;
+                return FrameFormat.Response.EXCEPTION_MESSAGE_SIZE;
             }
             int functionCode = data[1];
 
@@ -618,7 +618,7 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusRTU
                 case FunctionCode4:
                     // Address, function and byte count, then data[2] data bytes, then CRC. For
                     // example, 10 registers give byte count 20, so 3 + 20 + 2 = 25.
-                    return 3 + data[2] + 2;
+                    return FrameFormat.READ_HEADER_SIZE + data[2] + FrameFormat.CRC_SIZE;
                 case FunctionCode15:
                 case FunctionCode16:
                     // A function 15 or 16 echo is address, function, start (2), quantity (2) and
@@ -640,14 +640,14 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusRTU
         {
             // Timeout and retry count are copied under the lock, so a concurrent SettingModbusRtu
             // cannot change them in the middle of a transfer.
-            long refTimeout = 0;
-            int refRetryCount = 0;
+            long timeout = 0;
+            int maxRetryCount = 0;
             int result = 0;
 
             lock (this._settingLock)
             {
-                refTimeout = this._timeout;
-                refRetryCount = this._retryCount;
+                timeout = this._timeout;
+                maxRetryCount = this._retryCount;
             }
             int retryCount = 0;
 
@@ -687,10 +687,10 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusRTU
                         receivedCommand[result] = (byte)this._rtuSerialPortInstance.ReadByte();
                         result++;
 
-                        int responceSize = this.CalcResponseSize(receivedCommand, result);
+                        int responseSize = this.CalcResponseSize(receivedCommand, result);
 
                         // フレームフォーマットエラー
-                        if(responceSize == -1)
+                        if(responseSize == -1)
                         {
                             Framework.Instance.LogManager.ComLog(false, false, ComType.ModbusRtu, receivedCommand.Take(result).ToArray(), "フォーマットエラー");
                             return -1;
@@ -698,10 +698,10 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusRTU
 
                         // The frame is checked only once its computed length has been reached.
                         // Bytes beyond that length are never read.
-                        if (result >= responceSize)
+                        if (result >= responseSize)
                         {
                             // CRC不正の場合
-                            if (ChangeEndian(BitConverter.ToUInt16(receivedCommand, result - 2)) != CalcCrc(receivedCommand, result - 2))
+                            if (ChangeEndian(BitConverter.ToUInt16(receivedCommand, result - FrameFormat.CRC_SIZE)) != CalcCrc(receivedCommand, result - FrameFormat.CRC_SIZE))
                             {
                                 Framework.Instance.LogManager.ComLog(false, false, 
                                     ComType.ModbusRtu, receivedCommand.Take(result).ToArray(), "CRCエラー");
@@ -721,12 +721,12 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusRTU
                     {
                         // Nothing is resent. A retry only restarts the stopwatch, and the loop
                         // keeps waiting for the same reply.
-                        if (sw.ElapsedMilliseconds > refTimeout)
+                        if (sw.ElapsedMilliseconds > timeout)
                         {
                             sw.Stop();
                             // With defaults (5 retries), the check passes for retryCount 0 to 5
                             // and throws on the 7th exceeded window, roughly 7 × 1.1 s.
-                            if (retryCount > refRetryCount)
+                            if (retryCount > maxRetryCount)
                             {
                                 throw new RetryOutException();
                             }
@@ -755,14 +755,14 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusRTU
         /// Modlubus RTU ライト処理に使用する
         /// リクエスト文字列を作成する。
         /// </summary>
-        /// <param name="slaveAdress">スレーブアドレス</param>
+        /// <param name="slaveAddress">スレーブアドレス</param>
         /// <param name="dataType">データアクセスタイプ</param>
         /// <param name="startAddress">先頭アドレス</param>
         /// <param name="quantity">データ個数</param>
         /// <param name="sendData">書き込みデータ</param>
         /// <returns>リクエスト文字列</returns>
         /// 
-        private static byte[] MakeWriteRequest(byte slaveAddress, byte dataType, ushort startAdress, ushort quantity, byte[] sendData)
+        private static byte[] MakeWriteRequest(byte slaveAddress, byte dataType, ushort startAddress, ushort quantity, byte[] sendData)
         {
             // Frame length is 9 fixed bytes (address, function, start 2, quantity 2, byte count 1,
             // CRC 2) plus the data. For example, 2 registers give 9 + 4 = 13.
@@ -776,19 +776,19 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusRTU
             // choose funcion code
             if (dataType == ReadDataType.COIL)
             {
-                functionCode = Fc15_ioSingleWrite;
+                functionCode = FunctionCode15;
                 // Coils are packed 8 per byte, rounded up. For example, 10 coils give 2 bytes.
                 dataSize = (byte)Math.Ceiling((decimal)quantity / 8);
-                if (quantity < 1 || quantity > 1968)
+                if (quantity < FrameFormat.Request.WriteMultipleCoils.QUANTITY_OF_OUTPUTS_MIN_VALUE || quantity > FrameFormat.Request.WriteMultipleCoils.QUANTITY_OF_OUTPUTS_MAX_VALUE)
                 {
                     throw new ArgumentException("Out of range.", "Quentity of Outputs");
                 }
             }
             else
             {
-                functionCode = Fc16_ioMultipleWrite;
+                functionCode = FunctionCode16;
                 dataSize = (byte)(2 * quantity);
-                if (quantity < 1 || quantity > 123)
+                if (quantity < FrameFormat.Request.WriteMultipleRegisters.QUANTITY_OF_REGISTERS_MIN_VALUE || quantity > FrameFormat.Request.WriteMultipleRegisters.QUANTITY_OF_REGISTERS_MAX_VALUE)
                 {
                     throw new ArgumentException("Out of range.", "Quentity of Registers");
                 }
@@ -802,8 +802,8 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusRTU
 
             buffer[count++] = functionCode;
 
-            buffer[count++] = System.BitConverter.GetBytes(startAdress)[1];
-            buffer[count++] = System.BitConverter.GetBytes(startAdress)[0];
+            buffer[count++] = System.BitConverter.GetBytes(startAddress)[1];
+            buffer[count++] = System.BitConverter.GetBytes(startAddress)[0];
 
             buffer[count++] = System.BitConverter.GetBytes(quantity)[1];
             buffer[count++] = System.BitConverter.GetBytes(quantity)[0];
@@ -812,8 +812,8 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusRTU
 
             Array.Copy(sendData, 0, buffer, count, sendData.Length);
 
-            ushort crc = CalcCrc(buffer, buffer.Length - 2);
-            buffer[buffer.Length - 2] = System.BitConverter.GetBytes(crc)[1];
+            ushort crc = CalcCrc(buffer, buffer.Length - FrameFormat.CRC_SIZE);
+            buffer[buffer.Length - FrameFormat.CRC_SIZE] = System.BitConverter.GetBytes(crc)[1];
             buffer[buffer.Length - 1] = System.BitConverter.GetBytes(crc)[0];
 
             return buffer;
@@ -834,7 +834,7 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusRTU
 
             for (int i = 0; i < length; i++)
             {
-                crc = crc ^ (uint)buf[i];
+                crc = crc ^ buf[i];
                 for (int j = 0; j < 8; j++)
                 {
                     number = crc & 0x01;
@@ -874,7 +874,7 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusRTU
             bool isException = false;
             // Bit 7 of the function byte marks an exception reply. du must hold at least 2 bytes;
             // the constructor guarantees at least 4.
-            if (du[1] >= 0x80)
+            if (du[1] >= FrameFormat.Response.EXCEPTION_CODE_OFFSET)
             {
                 isException = true;
             }
@@ -937,11 +937,11 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusRTU
             public ModbusRtuDu(byte[] source)
             {
                 // 4 bytes is the smallest frame that has address, function and CRC.
-                if (source.Length < 4)
+                if (source.Length < FrameFormat.RtuFormat.SIZE)
                 {
                     throw new ArgumentException("too short source");
                 }
-                if(source.Length >= 4)
+                if(source.Length >= FrameFormat.RtuFormat.SIZE)
                 {
                     int length = source.Length;
                     this._du = new byte[length];
