@@ -99,7 +99,7 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusTCP
             /// <summary>
             /// リクエストを送受信するときにわかっている場所は、Functionより下のLenghthです。
             /// </summary>
-            public const int READ_REQURST_LENGTH_IN_HEADER = 6;
+            public const int READ_REQUEST_LENGTH_IN_HEADER = 6;
             /// <summary>
             /// READリクエストのサイズ
             /// </summary>

@@ -75,7 +75,7 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusTCP
             {
                 // Seven bytes is the MBAP header; a frame of exactly 7 leaves the PDU null, which
                 // callers treat as System_Error.
-                if (7 > source.Length)
+                if (FrameFormat.MBAPHeader.SIZE > source.Length)
                 {
                     throw new ArgumentException("too short source.");
                 }
@@ -85,12 +85,12 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusTCP
                 _header.Length = ModbusTcpLibClass.Convert2BytesToUshort(source[4], source[5]);
                 _header.UnitIdentifier = source[6];
 
-                if (7 < source.Length)
+                if (FrameFormat.MBAPHeader.SIZE < source.Length)
                 {
-                    int inLength = source.Length - 7;
+                    int inLength = source.Length - FrameFormat.MBAPHeader.SIZE;
                     _pdu = new byte[inLength];
 
-                    Array.Copy(source, 7, _pdu, 0, inLength);
+                    Array.Copy(source, FrameFormat.MBAPHeader.SIZE, _pdu, 0, inLength);
                 }
 
                 RawData = source;
@@ -102,7 +102,7 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusTCP
                 byte[] outData = null;
                 // Exception replies carry the function code with the high bit set; only their
                 // single exception code byte is returned.
-                if ((byte)Modbus.ModbusCommon.Const.MB_FUNC_ERR < inFunctionCode)
+                if (Modbus.ModbusCommon.Const.MB_FUNC_ERR < inFunctionCode)
                 {
                     if (1 < _pdu.Length)
                     {
@@ -110,10 +110,10 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusTCP
                         outData[0] = _pdu[1];
                     }
                 }
-                else if (inFunctionCode == (byte)Modbus.ModbusCommon.Const.MB_FUNC_READ_COILS ||
-                         inFunctionCode == (byte)Modbus.ModbusCommon.Const.MB_FUNC_READ_DISCRETE_INPUTS ||
-                         inFunctionCode == (byte)Modbus.ModbusCommon.Const.MB_FUNC_READ_HOLDING_REGISTERS ||
-                         inFunctionCode == (byte)Modbus.ModbusCommon.Const.MB_FUNC_READ_INPUT_REGISTERS)
+                else if (inFunctionCode == Modbus.ModbusCommon.Const.MB_FUNC_READ_COILS ||
+                         inFunctionCode == Modbus.ModbusCommon.Const.MB_FUNC_READ_DISCRETE_INPUTS ||
+                         inFunctionCode == Modbus.ModbusCommon.Const.MB_FUNC_READ_HOLDING_REGISTERS ||
+                         inFunctionCode == Modbus.ModbusCommon.Const.MB_FUNC_READ_INPUT_REGISTERS)
                 {
                     // Read replies start with function code and byte count, so data begins at PDU
                     // offset 2.
@@ -123,8 +123,8 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusTCP
                         Array.Copy(_pdu, 2, outData, 0, outData.Length);
                     }
                 }
-                else if (inFunctionCode == (byte)Modbus.ModbusCommon.Const.MB_FUNC_WRITE_MULTIPLE_COILS ||
-                         inFunctionCode == (byte)Modbus.ModbusCommon.Const.MB_FUNC_WRITE_MULTIPLE_REGISTERS)
+                else if (inFunctionCode == Modbus.ModbusCommon.Const.MB_FUNC_WRITE_MULTIPLE_COILS ||
+                         inFunctionCode == Modbus.ModbusCommon.Const.MB_FUNC_WRITE_MULTIPLE_REGISTERS)
                 {
                     // Write replies echo address and quantity after the function code; those 4
                     // bytes are returned as is.
@@ -134,7 +134,7 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusTCP
                         Array.Copy(_pdu, 1, outData, 0, outData.Length);
                     }
                 }
-                else if (inFunctionCode == (byte)Modbus.ModbusCommon.Const.MB_FUNC_REPORT_SLAVE_ID)
+                else if (inFunctionCode == Modbus.ModbusCommon.Const.MB_FUNC_REPORT_SLAVE_ID)
                 {
                     if (1 < _pdu.Length)
                     {
@@ -523,13 +523,13 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusTCP
                 case (byte)Modbus.ModbusCommon.DataType.HoldingRegisters :
                     // 0x7B is 123 registers, the most that fit in one Write Multiple Registers
                     // frame; 0x7B0 is 1968 coils.
-                    if ((1 > dataLength) || (0x7B < dataLength))
+                    if ((FrameFormat.Request.WriteMultipleRegisters.QUANTITY_OF_REGISTERS_MIN_VALUE > dataLength) || (FrameFormat.Request.WriteMultipleRegisters.QUANTITY_OF_REGISTERS_MAX_VALUE < dataLength))
                     {
                         return (int)Result.Argument_Error;
                     }
                     break;
                 case (byte)Modbus.ModbusCommon.DataType.Coils:
-                    if ((1 > dataLength) || (0x7B0 < dataLength))
+                    if ((FrameFormat.Request.WriteMultipleCoils.QUANTITY_OF_OUTPUTS_MIN_VALUE > dataLength) || (FrameFormat.Request.WriteMultipleCoils.QUANTITY_OF_OUTPUTS_MAX_VALUE < dataLength))
                     {
                         return (int)Result.Argument_Error;
                     }
@@ -673,11 +673,11 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusTCP
             request[index++] = BitConverter.GetBytes(transactionId)[1];
             request[index++] = BitConverter.GetBytes(transactionId)[0];
             // protocol identifier
-            request[index++] = BitConverter.GetBytes((ushort)0x0000)[1];
-            request[index++] = BitConverter.GetBytes((ushort)0x0000)[0];
+            request[index++] = BitConverter.GetBytes(FrameFormat.PROTOCOL_IDENTIFIER)[1];
+            request[index++] = BitConverter.GetBytes(FrameFormat.PROTOCOL_IDENTIFIER)[0];
             // length
-            request[index++] = BitConverter.GetBytes(6)[1];
-            request[index++] = BitConverter.GetBytes(6)[0];
+            request[index++] = BitConverter.GetBytes(FrameFormat.Request.READ_REQUEST_LENGTH_IN_HEADER)[1];
+            request[index++] = BitConverter.GetBytes(FrameFormat.Request.READ_REQUEST_LENGTH_IN_HEADER)[0];
             // unit identifier
             request[index++] = slaveId;
             // function code
@@ -702,15 +702,15 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusTCP
             request[index++] = BitConverter.GetBytes(transactionId)[1];
             request[index++] = BitConverter.GetBytes(transactionId)[0];
             // protocol identifier
-            request[index++] = BitConverter.GetBytes((ushort)0x0000)[1];
-            request[index++] = BitConverter.GetBytes((ushort)0x0000)[0];
+            request[index++] = BitConverter.GetBytes(FrameFormat.PROTOCOL_IDENTIFIER)[1];
+            request[index++] = BitConverter.GetBytes(FrameFormat.PROTOCOL_IDENTIFIER)[0];
             // length
             request[index++] = BitConverter.GetBytes((short)2)[1];
             request[index++] = BitConverter.GetBytes((short)2)[0];
             // unit identifier
             request[index++] = slaveId;
             // function code
-            request[index++] = (byte)Modbus.ModbusCommon.Const.MB_FUNC_REPORT_SLAVE_ID;
+            request[index++] = Modbus.ModbusCommon.Const.MB_FUNC_REPORT_SLAVE_ID;
 
             return request;
         }
@@ -729,8 +729,8 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusTCP
             request[index++] = BitConverter.GetBytes(transactionId)[1];
             request[index++] = BitConverter.GetBytes(transactionId)[0];
             // protocol id
-            request[index++] = BitConverter.GetBytes((ushort)0)[1];
-            request[index++] = BitConverter.GetBytes((ushort)0)[0];
+            request[index++] = BitConverter.GetBytes(FrameFormat.PROTOCOL_IDENTIFIER)[1];
+            request[index++] = BitConverter.GetBytes(FrameFormat.PROTOCOL_IDENTIFIER)[0];
             // length
             request[index++] = BitConverter.GetBytes(length)[1];
             request[index++] = BitConverter.GetBytes(length)[0];
@@ -741,12 +741,12 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusTCP
             byte functionCode = 0x00; // ModbusTCPのファンクションコードに割り当て
             if (dataType == (byte)Modbus.ModbusCommon.DataType.Coils)
             {
-                functionCode = (byte)Modbus.ModbusCommon.Const.MB_FUNC_WRITE_MULTIPLE_COILS;
+                functionCode = Modbus.ModbusCommon.Const.MB_FUNC_WRITE_MULTIPLE_COILS;
                 // One byte per 8 coils rounded up; 10 coils need 2 bytes, while 123 registers need
                 // 246 bytes.
                 byteCount = (byte)Math.Ceiling((decimal)quantity / 8m);
 
-                if (quantity < 1 || 0x7B0 < quantity)
+                if (quantity < FrameFormat.Request.WriteMultipleCoils.QUANTITY_OF_OUTPUTS_MIN_VALUE || FrameFormat.Request.WriteMultipleCoils.QUANTITY_OF_OUTPUTS_MAX_VALUE < quantity)
                 {
                     //範囲外エラー
                     throw new ArgumentException("Out of range.", "Quentity of Outputs");
@@ -754,10 +754,10 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusTCP
             }
             else
             {
-                functionCode = (byte)Modbus.ModbusCommon.Const.MB_FUNC_WRITE_MULTIPLE_REGISTERS;
+                functionCode = Modbus.ModbusCommon.Const.MB_FUNC_WRITE_MULTIPLE_REGISTERS;
                 byteCount = (byte)(2 * quantity);
 
-                if (quantity < 1 || 0x7B < quantity)
+                if (quantity < FrameFormat.Request.WriteMultipleRegisters.QUANTITY_OF_REGISTERS_MIN_VALUE || FrameFormat.Request.WriteMultipleRegisters.QUANTITY_OF_REGISTERS_MAX_VALUE < quantity)
                 {
                     //範囲外エラー
                     throw new ArgumentException("Out of range.", "Quentity of Registers");
@@ -897,14 +897,14 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusTCP
                     // A full MBAP header plus function code is needed before the length field can
                     // be trusted; the Length counts unit id and PDU, so a frame is complete at 6 +
                     // Length bytes.
-                    if (responseCommand.Length > 7)
+                    if (responseCommand.Length > FrameFormat.MBAPHeader.SIZE)
                     {
                         byte[] work = responseCommand.ToArray();
-                        ushort length = Convert2BytesToUshort(work[4], work[5]);
+                        ushort length = Convert2BytesToUshort(work[FrameFormat.MBAPHeader.LENGTH_HI], work[FrameFormat.MBAPHeader.LENGTH_LO]);
 
                         // Bytes beyond one frame are kept in the parsed array, so a second frame
                         // in the same read ends up inside this ADU's PDU.
-                        if (work.Length >= 6 + length)
+                        if (work.Length >= FrameFormat.MBAPHeader.SIZE_FROM_HEAD_TO_LENGTH + length)
                         {
                             // エラー応答対応
                             ModbusTcpAdu adu = null;
@@ -962,15 +962,15 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusTCP
 
         private bool IsExceptionPdu(byte[] pdu)
         {
-            bool isF7 = false;
+            bool isException = false;
 
             // function codeチェック
-            if (pdu[0] >= (byte)Modbus.ModbusCommon.Const.MB_FUNC_ERR)
+            if (pdu[0] >= Modbus.ModbusCommon.Const.MB_FUNC_ERR)
             {
-                isF7 = true;
+                isException = true;
             }
 
-            return isF7;
+            return isException;
         }
 
         private static byte ConvertFromDataTypeToFunctionCode(byte dataType)
@@ -978,13 +978,13 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus.ModbusTCP
             switch (dataType)
             {
                 case (byte)Modbus.ModbusCommon.DataType.InputRegisters:
-                    return (byte)Modbus.ModbusCommon.Const.MB_FUNC_READ_INPUT_REGISTERS;
+                    return Modbus.ModbusCommon.Const.MB_FUNC_READ_INPUT_REGISTERS;
                 case (byte)Modbus.ModbusCommon.DataType.HoldingRegisters:
-                    return (byte)Modbus.ModbusCommon.Const.MB_FUNC_READ_HOLDING_REGISTERS;
+                    return Modbus.ModbusCommon.Const.MB_FUNC_READ_HOLDING_REGISTERS;
                 case (byte)Modbus.ModbusCommon.DataType.Coils:
-                    return (byte)Modbus.ModbusCommon.Const.MB_FUNC_READ_COILS;
+                    return Modbus.ModbusCommon.Const.MB_FUNC_READ_COILS;
                 case (byte)Modbus.ModbusCommon.DataType.InputStatus:
-                    return (byte)Modbus.ModbusCommon.Const.MB_FUNC_READ_DISCRETE_INPUTS;
+                    return Modbus.ModbusCommon.Const.MB_FUNC_READ_DISCRETE_INPUTS;
                 default:
                     throw new ArgumentException("Invalid dataType");
                 }
