@@ -73,7 +73,7 @@ namespace Welbetor.VZeroSettings
             }
             ScreenManager = new ScreenManager();
             TaskManager = new TaskManager();
-            CommunicationManager.DisconecttedEvent += DisconectedEventHandler; ;
+            CommunicationManager.DisconnectedEvent += DisconectedEventHandler; ;
             ScreenManager.ShowMainWindow();
 
             return true;
@@ -149,7 +149,7 @@ namespace Welbetor.VZeroSettings
         {
             if (CommunicationManager != null)
             {
-                CommunicationManager.DisconecttedEvent -= DisconectedEventHandler;
+                CommunicationManager.DisconnectedEvent -= DisconectedEventHandler;
                 CommunicationManager.Dispose();
             }
         }

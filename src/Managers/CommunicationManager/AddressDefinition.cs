@@ -44,7 +44,7 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager
                     return true;
                 }
             }
-            catch (Exception ex) { }
+            catch (Exception) { }
 
             return false;
         }

@@ -108,7 +108,7 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager
         /// <summary>
         /// 接続処理中かどうか
         /// </summary>
-        private bool IsConnectiong { get; set; }
+        private bool IsConnecting { get; set; }
 
         /// <summary>
         /// ツール操作の履歴
@@ -227,8 +227,7 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager
                     {
                         var i = item as Item;
 
-                        var dataType = i.DataType;
-                        switch ( dataType )
+                        switch ( i.DataType )
                         {
                             case "Byte":
                             case "UInt16":
@@ -392,12 +391,12 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager
                         return;
                     }
 
-                    var caller = new DeviceFoundEventArgs();
-                    caller.DataArray = recvBuffer;
+                    var eventArgs = new DeviceFoundEventArgs();
+                    eventArgs.DataArray = recvBuffer;
 
                     // The handler runs on the socket's callback thread while mLock is held, so it
                     // must not call back into locked members such as BroadcastSearchMessage.
-                    DeviceFoundHandler?.Invoke( null, caller );
+                    DeviceFoundHandler?.Invoke( null, eventArgs );
 
                     // 待ち受け開始
                     UDPRecvClient.BeginReceive( UDPCallBack, null );
@@ -460,7 +459,7 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager
             ScreenManager.ScreenManager.SetCancelFlag( true );
 
             //現在の呼び出しまでは進める為に処理実施中か判断する
-            while ( this.IsConnectiong )
+            while ( this.IsConnecting )
             {
                 // This polls every 100 ms and blocks the calling thread until the connect call
                 // returns.
@@ -492,18 +491,18 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager
                 SettingsManager.SettingsManager settingsManager = Framework.Instance.SettingsManager;
                 ComRecoverySetting comRecoverySetting = settingsManager.ToolSettings.ComRecoverySettings.USB;
 
-                if ( settingsManager.ConnectionMethod.Equals( "Ethernet" ) )
+                if ( settingsManager.ConnectionMethod.Equals( AppConst.ConnectionMethodEther ) )
                 {
                     comRecoverySetting = settingsManager.ToolSettings.ComRecoverySettings.Ether;
                 }
 
                 this.mWrapper = new Wrapper( settingsManager.ConnectionMethod, comRecoverySetting.Timeout, comRecoverySetting.Retry );
 
-                // IsConnectiong tells PostCancelInProgress to wait until the wrapper connect call
+                // IsConnecting tells PostCancelInProgress to wait until the wrapper connect call
                 // returns, before it closes the dialog.
-                this.IsConnectiong = true;
+                this.IsConnecting = true;
                 ret = mWrapper.Connect();
-                this.IsConnectiong = false;
+                this.IsConnecting = false;
 
                 //認証
                 ret = ret && this.Collate( settingsManager.UserID, settingsManager.Password );
@@ -584,7 +583,7 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager
                 SettingsManager.SettingsManager settingsManager = Framework.Instance.SettingsManager;
                 ComRecoverySetting comRecoverySetting = settingsManager.ToolSettings.ComRecoverySettings.USB;
 
-                if ( settingsManager.ConnectionMethod.Equals( "Ethernet" ) )
+                if ( settingsManager.ConnectionMethod.Equals( AppConst.ConnectionMethodEther ) )
                 {
                     comRecoverySetting = settingsManager.ToolSettings.ComRecoverySettings.Ether;
                 }
@@ -606,24 +605,24 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager
         /// <summary>
         /// 切断
         /// </summary>
-        /// <param name="isSimplyDiscconect">:true 順序処理無し　false 順序処理あり</param>
+        /// <param name="isSimplyDisconnect">:true 順序処理無し　false 順序処理あり</param>
         /// <returns></returns>
-        public bool Disconnect( bool isSimplyDiscconect = false )
+        public bool Disconnect( bool isSimplyDisconnect = false )
         {
             bool ret = false;
 
             if ( this.mWrapper != null )
             {
-                ret = this.mWrapper.Disconnect( isSimplyDiscconect );
+                ret = this.mWrapper.Disconnect( isSimplyDisconnect );
 
                 this.mWrapper = null;
             }
 
-            DisconecttedEvent?.Invoke( this, null );
+            DisconnectedEvent?.Invoke( this, null );
 
             return ret;
         }
-        public event EventHandler DisconecttedEvent;
+        public event EventHandler DisconnectedEvent;
 
         /// <summary>
         /// 認証
@@ -670,7 +669,7 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager
                     return false;
                 }
 
-                if ( Framework.Instance.SettingsManager.ConnectionMethod.Equals("Ethernet") )
+                if ( Framework.Instance.SettingsManager.ConnectionMethod.Equals( AppConst.ConnectionMethodEther ) )
                 {
                     // The two bytes 0x00 and 0x01 form the 16-bit value 1, big-endian, so the
                     // device records that an Ethernet session is active.
@@ -973,7 +972,7 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager
             this.mWrapper.WriteHoldingRegister( addr, data );
 
             //本体がリセットするの待つ
-            System.Threading.Thread.Sleep( Framework.Instance.SettingsManager.ToolSettings.Tuning.RestartDelay * 1000 );
+            System.Threading.Thread.Sleep( Framework.Instance.SettingsManager.ToolSettings.Tuning.RestartDelay * AppConst.MS_TO_S );
 
             return true;
             
@@ -1042,8 +1041,7 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager
         /// <returns>成功：true / 失敗：false</returns>
         public bool SendFirmwareData( string data)
         {
-            string sendata = data.Trim();
-            return this.mWrapper.WriteCommand( sendata );
+            return this.mWrapper.WriteCommand( data.Trim() );
         }
         /// <summary>
         /// ウォッチドッグ切り替えを送信
@@ -1086,7 +1084,7 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager
 
             int blockNum = -1;
             int byteCount = 0;
-            int checksumOffset = 2;
+            int countFieldLength = 2;
             int rate = 10;
 
             string str = "";
@@ -1134,7 +1132,7 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager
                     continue;
                 }
 
-                byte expectationOrder;
+                byte addressLength;
                 // Record types S1, S2 and S3 carry 2-, 3- and 4-byte addresses, which are 4, 6 and
                 // 8 hex characters. All other S types, such as headers and termination records,
                 // are skipped.
@@ -1142,17 +1140,17 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager
                 {
                     case '1':
                         {
-                            expectationOrder = 4;
+                            addressLength = 4;
                             break;
                         }
                     case '2':
                         {
-                            expectationOrder = 6;
+                            addressLength = 6;
                             break;
                         }
                     case '3':
                         {
-                            expectationOrder = 8;
+                            addressLength = 8;
                             break;
                         }
                     default:
@@ -1162,32 +1160,32 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager
                         }
                 }
 
-                string orderStr = plaintext.Substring( 4, expectationOrder );
-                int order = 0;
+                string recordAddressStr = plaintext.Substring( 4, addressLength );
+                int recordAddress = 0;
 
-                foreach ( char c in orderStr )
+                foreach ( char c in recordAddressStr )
                 {
-                    order <<= 4;
-                    order += Convert.ToInt32( c.ToString(), 16 );
+                    recordAddress <<= 4;
+                    recordAddress += Convert.ToInt32( c.ToString(), 16 );
                 }
 
                 // The record address is shifted right by 15 bits, so each block covers 32768
                 // addresses, matching BlockSize; e.g. address 0x00018000 gives block 3.
-                int nowBlock = order >> 0xf;
+                int nowBlock = recordAddress >> 0xf;
 
-                string numberOfBitsStr = plaintext.Substring( 2, checksumOffset );
-                int numberOfBits = 0;
+                string numberOfBytesStr = plaintext.Substring( 2, countFieldLength );
+                int numberOfBytes = 0;
 
-                foreach ( var s in numberOfBitsStr )
+                foreach ( var s in numberOfBytesStr )
                 {
-                    numberOfBits <<= 4;
-                    numberOfBits += Convert.ToInt32( s.ToString(), 16 );
+                    numberOfBytes <<= 4;
+                    numberOfBytes += Convert.ToInt32( s.ToString(), 16 );
                 }
 
                 // The count field also covers the address bytes and one checksum byte, so
                 // these are taken away to leave the data bytes only; e.g. an S2 record with
                 // count 0x14 (20) holds 20 - (6+2)/2 = 16 data bytes.
-                numberOfBits = numberOfBits - (expectationOrder + 2) / 2;
+                numberOfBytes = numberOfBytes - (addressLength + 2) / 2;
 
                 //ブロックが切り替わるタイミングで送信
                 if ( !blockNum.Equals( nowBlock ) )
@@ -1200,7 +1198,7 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager
                     blockNum = nowBlock;
                     // The block's first record is counted from its offset in the block, which is
                     // past the rest of a record split at the previous block's end.
-                    byteCount = (order & (Const.FirmwareUpdate.BlockSize - 1)) + numberOfBits;
+                    byteCount = (recordAddress & (Const.FirmwareUpdate.BlockSize - 1)) + numberOfBytes;
 
                     if ( !string.IsNullOrEmpty( text ) )
                     {
@@ -1221,33 +1219,33 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager
                 else
                 {
                     //境界跨ぎの場合なので、やりとりする文字列を分割して置く
-                    if ( (byteCount + numberOfBits) > Const.FirmwareUpdate.BlockSize )
+                    if ( (byteCount + numberOfBytes) > Const.FirmwareUpdate.BlockSize )
                     {
                         // Bytes still free in the current block; e.g. with byteCount 32760 and a
                         // 16-byte record this is 8, leaving 8 for the second part.
-                        int firstNumberOfBits = Const.FirmwareUpdate.BlockSize - byteCount;
-                        int secondNumberOfBits = byteCount + numberOfBits - Const.FirmwareUpdate.BlockSize;
+                        int firstNumberOfBytes = Const.FirmwareUpdate.BlockSize - byteCount;
+                        int secondNumberOfBytes = byteCount + numberOfBytes - Const.FirmwareUpdate.BlockSize;
 
                         // The second part's address is the original address moved forward by the
                         // bytes already sent, padded to the same number of hex digits as the
                         // record type uses.
-                        string compensationCmd = plaintext.Substring( 0, 2 ) + ((expectationOrder + 2) / 2 + secondNumberOfBits).ToString( "x2" );
-                        compensationCmd += (order + firstNumberOfBits).ToString( string.Format( "x{0}", expectationOrder ) );
+                        string compensationCmd = plaintext.Substring( 0, 2 ) + ((addressLength + 2) / 2 + secondNumberOfBytes).ToString( "x2" );
+                        compensationCmd += (recordAddress + firstNumberOfBytes).ToString( string.Format( "x{0}", addressLength ) );
 
                         // The data of the second part starts after the header characters plus two
                         // hex characters for each byte that went into the first part.
-                        string compensationData = plaintext.Substring( compensationCmd.Length + firstNumberOfBits * 2, secondNumberOfBits * 2 );
+                        string compensationData = plaintext.Substring( compensationCmd.Length + firstNumberOfBytes * 2, secondNumberOfBytes * 2 );
                         // The checksum covers the part's own count, moved address and data.
                         int sumAdd = this.GetChecksum( compensationCmd.Substring( 2 ) + compensationData );
 
                         text = compensationCmd + compensationData + sumAdd.ToString( "x2" );
 
-                        int originalFirstNumberOfBits = Const.FirmwareUpdate.BlockSize - byteCount;
+                        int originalFirstNumberOfBytes = Const.FirmwareUpdate.BlockSize - byteCount;
 
-                        string originalFirstCmd = plaintext.Substring( 0, 2 ) + ((expectationOrder + 2) / 2 + originalFirstNumberOfBits).ToString( "x2" );
-                        originalFirstCmd += plaintext.Substring( 4, expectationOrder );
+                        string originalFirstCmd = plaintext.Substring( 0, 2 ) + ((addressLength + 2) / 2 + originalFirstNumberOfBytes).ToString( "x2" );
+                        originalFirstCmd += plaintext.Substring( 4, addressLength );
 
-                        string originalFirstData = plaintext.Substring( originalFirstCmd.Length, originalFirstNumberOfBits * 2 );
+                        string originalFirstData = plaintext.Substring( originalFirstCmd.Length, originalFirstNumberOfBytes * 2 );
                         int sumOri = this.GetChecksum( originalFirstCmd.Substring( 2 ) + originalFirstData );
 
                         if ( !this.SendFirmwareData( originalFirstCmd + originalFirstData + sumOri.ToString( "x2" ) ) )
@@ -1256,7 +1254,7 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager
                         }
 
 
-                        byteCount = byteCount + originalFirstNumberOfBits;
+                        byteCount = byteCount + originalFirstNumberOfBytes;
                     }
 
                     else
@@ -1266,14 +1264,14 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager
                             return false;
                         }
 
-                        byteCount = byteCount + numberOfBits;
+                        byteCount = byteCount + numberOfBytes;
                     }
                 }
 
                 // Records scale progress from 0 to 90 percent in 10-point steps, and the last 10
                 // points are shown only after END is sent. The +1 lets a step show slightly before
                 // its exact share is reached.
-                if ( ((((double) count * 90d / (double) texts.Count) + 1d) >= (double) rate) )
+                if ( (((count * 90d / texts.Count) + 1d) >= rate) )
                 {
                     message = string.Format( progressMsg, rate );
                     ScreenManager.ScreenManager.UpdateProgressDialog( rate, message );
@@ -1290,7 +1288,7 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager
                 return false;
             }
 
-            System.Threading.Thread.Sleep( Framework.Instance.SettingsManager.ToolSettings.Tuning.ResetDelay * 1000 );
+            System.Threading.Thread.Sleep( Framework.Instance.SettingsManager.ToolSettings.Tuning.ResetDelay * AppConst.MS_TO_S );
 
             rate = 100;
             message = string.Format( progressMsg, rate );
@@ -1338,7 +1336,7 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager
             // is not checked, so success is reported anyway.
             int code = -12345;
 
-            if( settingsManager.ConnectionMethod.Equals( "Ethernet"))
+            if( settingsManager.ConnectionMethod.Equals( AppConst.ConnectionMethodEther ))
             {
                 code = 12345;
             }

@@ -104,12 +104,12 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus
         /// first, and the password only if that write succeeded; the library client is dropped in
         /// every case, even when the write or disconnect throws.
         /// </summary>
-        public bool Disconnect(bool isSimplyDiscconect = false)
+        public bool Disconnect(bool isSimplyDisconnect = false)
         {
             Result result = Result.OK;
             try
             {
-                if (!isSimplyDiscconect)
+                if (!isSimplyDisconnect)
                 {
                     CommunicationManager communicationManager = Framework.Instance.CommunicationManager;
                     List<byte> writeBuffer = new List<byte> { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
@@ -148,8 +148,8 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus
             {
                 Item item = Framework.Instance.CommunicationManager.AddressDefinition.GetItem(id);
 
-                byte slaveAddr = (byte)Const.VenusZeroAddress;
-                byte funcNum = 0x04;
+                byte slaveAddr = Const.VenusZeroAddress;
+                byte dataType = DataType.HOLD_REGISTER;
                 int startAddr = item.StartAddress;
                 // For example, length 10 requests 5 registers into a 10-byte array.
                 int regCount = length / 2;
@@ -158,12 +158,12 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus
 
                 if (IsEthernetConnection)
                 {
-                    result = (Result)mModbusTcpLib.ReadModbusTcp(slaveAddr, funcNum, startAddr, regCount, ref regData);
+                    result = (Result)mModbusTcpLib.ReadModbusTcp(slaveAddr, dataType, startAddr, regCount, ref regData);
                     buffer = new List<byte>(regData);
                 }
                 else
                 {
-                    result = (Result)mModbusRtuLib.ReadModbusRtu(funcNum, startAddr, regCount, ref regData, slaveAddr);
+                    result = (Result)mModbusRtuLib.ReadModbusRtu(dataType, startAddr, regCount, ref regData, slaveAddr);
                     buffer = new List<byte>(regData);
                 }
 
@@ -186,24 +186,23 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus
             {
                 Item item = Framework.Instance.CommunicationManager.AddressDefinition.GetItem(id);
 
-                byte slaveAddr = (byte)Const.VenusZeroAddress;
-                byte funcNum = 0x04;
+                byte slaveAddr = Const.VenusZeroAddress;
+                byte dataType = DataType.HOLD_REGISTER;
                 int startAddr = item.StartAddress;
                 // Both ends are inclusive, so StartAddress 100 and EndAddress 103 give 4 registers
                 // and an 8-byte buffer.
-                int length = item.EndAddress - item.StartAddress + 1;
-                int regCount = length;
+                int regCount = item.EndAddress - item.StartAddress + 1;
                 byte[] regData = new byte[regCount * 2];
                 buffer = new List<byte>(regCount * 2);
 
                 if (IsEthernetConnection)
                 {
-                    result = (Result)mModbusTcpLib.ReadModbusTcp(slaveAddr, funcNum, startAddr, regCount, ref regData);
+                    result = (Result)mModbusTcpLib.ReadModbusTcp(slaveAddr, dataType, startAddr, regCount, ref regData);
                     buffer = new List<byte>(regData);
                 }
                 else
                 {
-                    result = (Result)mModbusRtuLib.ReadModbusRtu(funcNum, startAddr, regCount, ref regData, slaveAddr);
+                    result = (Result)mModbusRtuLib.ReadModbusRtu(dataType, startAddr, regCount, ref regData, slaveAddr);
                     buffer = new List<byte>(regData);
                 }
 
@@ -228,11 +227,11 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus
 
                 if (item != null)
                 {
-                    byte slaveAddr = (byte)Const.VenusZeroAddress;
-                    byte funcNum = 0x04;
+                    byte slaveAddr = Const.VenusZeroAddress;
+                    byte dataType = DataType.HOLD_REGISTER;
                     int startAddr = item.StartAddress;
                     int regCount = item.EndAddress - item.StartAddress + 1;
-                    byte[] writeDataBackup = new byte[regCount * 2];
+                    byte[] responseBuffer = new byte[regCount * 2];
 
                     while (buffer.Count < regCount * 2)
                     {
@@ -241,11 +240,11 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus
 
                     if (IsEthernetConnection)
                     {
-                        result = (Result)mModbusTcpLib.WriteModbusTcp(slaveAddr, funcNum, startAddr, regCount, buffer.ToArray(), ref writeDataBackup);
+                        result = (Result)mModbusTcpLib.WriteModbusTcp(slaveAddr, dataType, startAddr, regCount, buffer.ToArray(), ref responseBuffer);
                     }
                     else
                     {
-                        result = (Result)mModbusRtuLib.WriteModbusRtu(funcNum, startAddr, regCount, buffer.ToArray(), ref writeDataBackup, slaveAddr);
+                        result = (Result)mModbusRtuLib.WriteModbusRtu(dataType, startAddr, regCount, buffer.ToArray(), ref responseBuffer, slaveAddr);
                     }
                 }
 
