@@ -21,7 +21,7 @@ namespace Welbetor.VZeroSettings.Managers.LogManager
         public int LOGLV_HIGH = 1;
 
         private const string SEND_MARK = "SEND";
-        private const string RECV_NARK = "RECV";
+        private const string RECV_MARK = "RECV";
         private const string OK = "OK";
         private const string NG = "NG";
 
@@ -30,7 +30,7 @@ namespace Welbetor.VZeroSettings.Managers.LogManager
         Timer mLogFlushTimer;
         string mComLogFileName = string.Empty;
         string mConfigLogFileName = string.Empty;
-        ConcurrentQueue<string> mMoniterLogBuffer = new ConcurrentQueue<string>();
+        ConcurrentQueue<string> mMonitorLogBuffer = new ConcurrentQueue<string>();
 
         Dictionary<Commons.Const.ComType, string> COMSTRING_DIC = new Dictionary<Commons.Const.ComType, string>()
         {
@@ -45,8 +45,8 @@ namespace Welbetor.VZeroSettings.Managers.LogManager
         public LogManager()
         {
             var tempPath = Util.GetTempPath();
-            mComLogFileName = Path.Combine(tempPath, "com.log"); // comログファイルのパス
-            mConfigLogFileName = Path.Combine(tempPath, "config.log"); // configログファイルのパス
+            mComLogFileName = Path.Combine(tempPath, Const.Default.ComLog.FileName); // comログファイルのパス
+            mConfigLogFileName = Path.Combine(tempPath, Const.Default.ConfigLog.FileName); // configログファイルのパス
 
             mLogFlushTimer = new Timer();
             // The flush interval is read once here, so changing the setting later has no effect on
@@ -58,18 +58,18 @@ namespace Welbetor.VZeroSettings.Managers.LogManager
         }
 
         /// <summary>
-        /// Runs on a timer thread; the lock keeps MoniterLog from enqueuing into the old queue
+        /// Runs on a timer thread; the lock keeps MonitorLog from enqueuing into the old queue
         /// while it is written out and replaced.
         /// </summary>
         private void LogFlushTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
             lock (mMemoryLogLock)
             {
-                WriteFile(mComLogFileName, Framework.Instance.SettingsManager.ToolSettings.LogSettings.ComLogLines, mMoniterLogBuffer.ToArray());
+                WriteFile(mComLogFileName, Framework.Instance.SettingsManager.ToolSettings.LogSettings.ComLogLines, mMonitorLogBuffer.ToArray());
                 // The queue is replaced rather than drained, so each flush writes only the entries
                 // added since the previous flush.
-                mMoniterLogBuffer = null;
-                mMoniterLogBuffer = new ConcurrentQueue<string>();
+                mMonitorLogBuffer = null;
+                mMonitorLogBuffer = new ConcurrentQueue<string>();
             }
         }
 
@@ -117,7 +117,7 @@ namespace Welbetor.VZeroSettings.Managers.LogManager
             {
                 if (this.IsMemoryLog)
                 {
-                    MoniterLog(isSend, isOk, type, data, description);
+                    MonitorLog(isSend, isOk, type, data, description);
                     return;
                 }
             }
@@ -134,14 +134,14 @@ namespace Welbetor.VZeroSettings.Managers.LogManager
         /// <param name="type"></param>
         /// <param name="data"></param>
         /// <param name="description"></param>
-        public void MoniterLog(bool isSend, bool isOk, Commons.Const.ComType type, byte[] data, string description = null)
+        public void MonitorLog(bool isSend, bool isOk, Commons.Const.ComType type, byte[] data, string description = null)
         {
             if ((LogLevel == LOGLV_LOW) & (isOk)) return;
 
             var log = CreateComlog(isSend, isOk, type, data, description);
             lock (mMemoryLogLock)
             {
-                mMoniterLogBuffer.Enqueue(log);
+                mMonitorLogBuffer.Enqueue(log);
             }
         }
 
@@ -176,7 +176,7 @@ namespace Welbetor.VZeroSettings.Managers.LogManager
             }
         }
 
-        public void StartMoniteringLog()
+        public void StartMonitoringLog()
         {
             IsMemoryLog = true;
             mLogFlushTimer.Start();
@@ -187,7 +187,7 @@ namespace Welbetor.VZeroSettings.Managers.LogManager
         /// memory logging is switched off only after the buffer is written, under the same lock
         /// as the flush, which ComLog also takes.
         /// </summary>
-        public void StopMoniteringLog()
+        public void StopMonitoringLog()
         {
             mLogFlushTimer.Stop();
 
@@ -211,7 +211,7 @@ namespace Welbetor.VZeroSettings.Managers.LogManager
 
         private string CreateComlog(bool isSend, bool isOk, Commons.Const.ComType type, byte[] data, string description)
         {
-            var packetType = isSend ? SEND_MARK : RECV_NARK;
+            var packetType = isSend ? SEND_MARK : RECV_MARK;
             var date = DateTime.Now.ToString("yyyy/MM/dd HH:mm.ss.fff");
             var tag = GetTag();
             var serial = GetSerial();
