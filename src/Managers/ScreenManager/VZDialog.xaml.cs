@@ -92,30 +92,30 @@ namespace Welbetor.VZeroSettings.Managers.ScreenManager
             {
                 this.mBoxImageOrg = value;
 
-                BitmapImage uiImage = null;
+                BitmapImage iconImage = null;
                 // Only Hand, Exclamation and Asterisk get an icon; their aliases Error, Stop,
                 // Warning and Information share the same enum values and match too, while Question
                 // and None fall to the hidden icon area.
                 switch (this.mBoxImageOrg)
                 {
                     case MessageBoxImage.Hand:
-                        uiImage = Framework.GetResource("Icon11_Error32") as BitmapImage;
+                        iconImage = Framework.GetResource("Icon11_Error32") as BitmapImage;
                         break;
 
                     case MessageBoxImage.Exclamation:
-                        uiImage = Framework.GetResource("Icon10_Warning32") as BitmapImage;
+                        iconImage = Framework.GetResource("Icon10_Warning32") as BitmapImage;
                         break;
 
                     case MessageBoxImage.Asterisk:
-                        uiImage = Framework.GetResource("Icon09_Inform32") as BitmapImage;
+                        iconImage = Framework.GetResource("Icon09_Inform32") as BitmapImage;
                         break;
                 }
 
                 // ビットマップをアイコンに配置する
-                if (uiImage != null)
+                if (iconImage != null)
                 {
                     this.uiIconArea.Visibility = Visibility.Visible;
-                    this.uiIcon.Source = uiImage;
+                    this.uiIcon.Source = iconImage;
                 }
                 else
                 {

@@ -58,14 +58,13 @@ namespace Welbetor.VZeroSettings.Managers.SettingsManager
             {
                 // Fields marked XmlIgnore, such as SerialNumber and LastConnectedTime, are not
                 // written and come back as defaults after loading.
-                DeviceSettings data = this;
                 XmlSerializer serializer = new XmlSerializer(typeof(DeviceSettings));
 
                 // Overwrites any existing file; a failure mid-write can leave it partly written
                 // while still returning false.
                 using (var writer = new StreamWriter(path, false, new UnicodeEncoding()))
                 {
-                    serializer.Serialize(writer, data);
+                    serializer.Serialize(writer, this);
                 }
                 return true;
             }

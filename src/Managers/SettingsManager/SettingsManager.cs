@@ -173,7 +173,7 @@ namespace Welbetor.VZeroSettings.Managers.SettingsManager
         /// <summary>
         /// グローバルデータの単体IDチャンネルTagのリスト
         /// </summary>
-        private readonly List<string> mUTF16STringDataIdList = new List<string>() { "VZ_TAG", "CH1_TAG", "CH2_TAG", "CH3_TAG", "CH4_TAG", "CH5_TAG", "CH6_TAG", "CH7_TAG", "CH8_TAG" };
+        private readonly List<string> mUTF16StringDataIdList = new List<string>() { "VZ_TAG", "CH1_TAG", "CH2_TAG", "CH3_TAG", "CH4_TAG", "CH5_TAG", "CH6_TAG", "CH7_TAG", "CH8_TAG" };
 
         /// <summary>
         /// グローバルデータの2つセットアップの片方のID
@@ -402,15 +402,15 @@ namespace Welbetor.VZeroSettings.Managers.SettingsManager
         /// </summary>
         /// <param name="item"></param>
         /// <param name="valueString"></param>
-        /// <param name="dasultData"></param>
+        /// <param name="resultData"></param>
         /// <param name="error"></param>
         /// <returns></returns>
-        private bool TryParse(Item item, string valueString, out List<byte> dasultData, out string error)
+        private bool TryParse(Item item, string valueString, out List<byte> resultData, out string error)
         {
             // Item-driven conversion shared by CheckValue and SetValue, so the validation and the
             // bytes actually sent always follow the same rules.
             error = string.Empty;
-            dasultData = null;
+            resultData = null;
             byte[] byteArray = null;
 
             object valueObject = null;
@@ -548,7 +548,7 @@ namespace Welbetor.VZeroSettings.Managers.SettingsManager
                 Array.Reverse(byteArray);
             }
 
-            dasultData = new List<byte>(byteArray);
+            resultData = new List<byte>(byteArray);
 
             return true;
         }
@@ -617,9 +617,9 @@ namespace Welbetor.VZeroSettings.Managers.SettingsManager
         private bool TryParseFromStringtoValueByteArray(Item item, string valueString, out byte[] data, out string error)
         {
             error = string.Empty;
-            // Only the IDs in mUTF16STringDataIdList are stored as UTF-16 (two bytes per
+            // Only the IDs in mUTF16StringDataIdList are stored as UTF-16 (two bytes per
             // character). All other strings are ASCII.
-            bool isIASCII = mUTF16STringDataIdList.FindIndex(n => n == item.ID) == -1;
+            bool isASCII = mUTF16StringDataIdList.FindIndex(n => n == item.ID) == -1;
             // For String items, UpperLimit holds the field size in bytes, not a numeric limit. For
             // example, a UTF-16 tag of 5 characters is 10 bytes and must fit within it.
             int stringSize = int.Parse(item.UpperLimit);
@@ -628,7 +628,7 @@ namespace Welbetor.VZeroSettings.Managers.SettingsManager
 
             //範囲チェック
 
-            if (isIASCII)
+            if (isASCII)
             {
                 stringData = System.Text.Encoding.ASCII.GetBytes(valueString);
             }
@@ -942,7 +942,7 @@ namespace Welbetor.VZeroSettings.Managers.SettingsManager
             {
                 // Each analog key ID is a format string with the channel number substituted, so
                 // each key is read once per channel from 1 to 8.
-                for (int channel = 1; channel <= 8; channel++)
+                for (int channel = 1; channel <= Commons.Const.ChannelMax; channel++)
                 {
                     Settings analogInputSettings = null;
                     // If any single channel read fails, the whole fetch is aborted and the
@@ -1033,10 +1033,10 @@ namespace Welbetor.VZeroSettings.Managers.SettingsManager
             // Trailing zero padding is then removed.
             if (item.DataType == "String")
             {
-                bool isIASCII = mUTF16STringDataIdList.FindIndex(n => n == item.ID) == -1;
+                bool isASCII = mUTF16StringDataIdList.FindIndex(n => n == item.ID) == -1;
 
                 //マルチバイト文字であるか判定 
-                if (isIASCII)
+                if (isASCII)
                 {
                     valueString = System.Text.Encoding.ASCII.GetString(value);
                 }
@@ -1182,13 +1182,13 @@ namespace Welbetor.VZeroSettings.Managers.SettingsManager
         {
             Commons.SignalRange.UnitType unitType = Commons.SignalRange.UnitType.None;
             string inChId = string.Format("IN_CH{0}", ch);
-            Settings sr = FindSettingByIDLocal(inChId);
+            Settings inChSetting = FindSettingByIDLocal(inChId);
 
-            if (sr != null)
+            if (inChSetting != null)
             {
                 // The IN_CH value is parsed as an int and used as a key in SIGNAL_RANGE_DIC. A
                 // non-numeric or unknown value throws.
-                unitType = Commons.Const.SIGNAL_RANGE_DIC[int.Parse(sr.Value)].Range1.Unit;
+                unitType = Commons.Const.SIGNAL_RANGE_DIC[int.Parse(inChSetting.Value)].Range1.Unit;
 
                 // Only Celsius ranges can be switched to Fahrenheit, through the channel's UNIT_CH
                 // setting.

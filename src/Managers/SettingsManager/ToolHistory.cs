@@ -81,7 +81,6 @@ namespace Welbetor.VZeroSettings.Managers.SettingsManager
         {
             try
             {
-                var history = this;
                 var serializer = new XmlSerializer(typeof(ToolHistory));
                 var encoding = new UnicodeEncoding();
 
@@ -89,7 +88,7 @@ namespace Welbetor.VZeroSettings.Managers.SettingsManager
                 // return.
                 using (var writer = new StreamWriter(path, false, encoding))
                 {
-                    serializer.Serialize(writer, history);
+                    serializer.Serialize(writer, this);
                 }
 
                 return true;

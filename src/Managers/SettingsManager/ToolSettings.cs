@@ -53,7 +53,7 @@ namespace Welbetor.VZeroSettings.Managers.SettingsManager
                     return true;
                 }
             }
-            catch (Exception ex) { }
+            catch (Exception) { }
 
             return false;
         }
@@ -64,7 +64,7 @@ namespace Welbetor.VZeroSettings.Managers.SettingsManager
         /// </summary>
         public void Save()
         {
-            var settingPath = Path.Combine(Util.GetTempPath(), "ToolSettings.yvts");
+            var settingPath = Path.Combine(Util.GetTempPath(), SettingsManager.Const.Path.FileName);
             if (this.TrySave(settingPath) == false)
                 Util.ShowError(Framework.GetString("Error.ToolSettingsFileSaveFailed"));
         }
@@ -81,14 +81,13 @@ namespace Welbetor.VZeroSettings.Managers.SettingsManager
                 // so the file always records the tool version that last wrote it.
                 ToolSettingsGeneral.ToolVerson = Commons.Const.APP_VERSION;
 
-                var setting = this;
                 var serializer = new XmlSerializer(typeof(ToolSettings));
                 // Passing false overwrites the whole file instead of appending.
-                using (var sr = new System.IO.StreamWriter(path, false, new UnicodeEncoding()))
-                { serializer.Serialize(sr, setting); }
+                using (var writer = new System.IO.StreamWriter(path, false, new UnicodeEncoding()))
+                { serializer.Serialize(writer, this); }
                 return true;
             }
-            catch (Exception ex) { }
+            catch (Exception) { }
 
             return false;
         }
