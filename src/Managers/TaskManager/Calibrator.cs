@@ -322,7 +322,7 @@ namespace Welbetor.VZeroSettings.Managers.TaskManager
                 ScreenManager.ScreenManager.ShowProgressDialog(false, message, new Action(PostCancelInProgress), CancelButtonMode.ShowCancelButtonOnly);
 
                 // 校正準備
-                if (this.CalibrationPrefaration(ch, rangeType) == false)
+                if (this.CalibrationPreparation(ch, rangeType) == false)
                 {
                     ResultArgs.Status = TaskStatus.TaskFailed;
                     PostErrorFinished(false);
@@ -423,10 +423,8 @@ namespace Welbetor.VZeroSettings.Managers.TaskManager
                 }
 
                 //ゼロ/フル校正値が取得できた場合のみ校正値保持を実行
-                DateTime currentDt = DateTime.Now;
-
                 // 校正値登録
-                if (SaveFixedValue(ch, rangeType, currentDt) == false)
+                if (SaveFixedValue(ch, rangeType, DateTime.Now) == false)
                 {
                     ResultArgs.Status = TaskStatus.TaskFailed;
                     PostErrorFinished(false);
@@ -504,43 +502,43 @@ namespace Welbetor.VZeroSettings.Managers.TaskManager
         /// <param name="ch"></param>
         /// <param name="rangeType"></param>
         /// <returns></returns>
-        private bool CalibrationPrefaration(int ch, RangeType rangeType)
+        private bool CalibrationPreparation(int ch, RangeType rangeType)
         {
             // Four writes are made in a fixed order. The first failure stops the sequence and
             // returns false.
             CommunicationManager.CommunicationManager comMa = Framework.Instance.CommunicationManager;
-            string message;
+            string registerId;
 
             // ① フィルタ使用(0x01)
-            message = string.Format("FREQ_FLT_CH{0}", ch);
+            registerId = string.Format("FREQ_FLT_CH{0}", ch);
             byte valueData = (byte)Commons.Const.ON_VALUE;  //ON
-            if (comMa.ParseAndWriteRegister(message, valueData) == false)
+            if (comMa.ParseAndWriteRegister(registerId, valueData) == false)
             {
                 return false;
             }
 
             // ② 周波数指定(0x02)
-            message = string.Format("FREQ_CH{0}", ch);
+            registerId = string.Format("FREQ_CH{0}", ch);
             valueData = Const.FREQ_VALUE_COMMON;
-            if (comMa.ParseAndWriteRegister(message, valueData) == false)
+            if (comMa.ParseAndWriteRegister(registerId, valueData) == false)
             {
                 return false;
             }
 
             // ③ 入力情報(0x03)
-            message = string.Format("IN_CH{0}", ch);
+            registerId = string.Format("IN_CH{0}", ch);
             // The input type is set from the range so the device measures in the range being
             // calibrated.
             valueData = CalibrationInputDic[rangeType];
-            if (comMa.ParseAndWriteRegister(message, valueData) == false)
+            if (comMa.ParseAndWriteRegister(registerId, valueData) == false)
             {
                 return false;
             }
 
             // ④ ブリーダーリレー(0x05)
-            message = string.Format("BSL_CH{0}", ch);
+            registerId = string.Format("BSL_CH{0}", ch);
             valueData = (byte)Commons.Const.OFF_VALUE;  //OFF
-            if (comMa.ParseAndWriteRegister(message, valueData) == false)
+            if (comMa.ParseAndWriteRegister(registerId, valueData) == false)
             {
                 return false;
             }
@@ -593,7 +591,7 @@ namespace Welbetor.VZeroSettings.Managers.TaskManager
             int checkCount = (int)Math.Ceiling(Framework.Instance.SettingsManager.ToolSettings.Tuning.CalibrationTimeout / (double)CHECK_STATE_INTERVAL);
 
             // Stays true unless the loop breaks on completion or on an error code.
-            bool Timout = true;  //初期状態はタイムアウトとして抜ける
+            bool isTimeout = true;  //初期状態はタイムアウトとして抜ける
             byte progress = 0;
             object state;
             // ResultArgs is shared by every step and run, so an error code left by an earlier one
@@ -627,7 +625,7 @@ namespace Welbetor.VZeroSettings.Managers.TaskManager
                 // 処理完了したら成功
                 if (progress == target)
                 {
-                    Timout = false;     //ステータス到達で、タイムアウトはfalseで抜ける
+                    isTimeout = false;     //ステータス到達で、タイムアウトはfalseで抜ける
                     break;
                 }
 
@@ -643,7 +641,7 @@ namespace Welbetor.VZeroSettings.Managers.TaskManager
                     //             が発生する
                     if (ResultArgs.ErrorCode != CalibrationResultCode.Success)
                     {
-                        Timout = false; //判定対象はあるが、正常終了しない場合で終了するのでtimeoutはfalseで抜ける
+                        isTimeout = false; //判定対象はあるが、正常終了しない場合で終了するのでtimeoutはfalseで抜ける
                         break;
                     }
                 }
@@ -656,7 +654,7 @@ namespace Welbetor.VZeroSettings.Managers.TaskManager
                 System.Threading.Thread.Sleep(CHECK_STATE_INTERVAL);
             }
 
-            if (Timout == true)
+            if (isTimeout == true)
             {   // タイムアウト処理
                 ResultArgs.Status = TaskStatus.CalibrationTimeOut;
                 return false;
@@ -729,23 +727,23 @@ namespace Welbetor.VZeroSettings.Managers.TaskManager
         private bool ReadAndStoreValue(int ch, int rangeIndex, CalibrationType type)
         {
             object obj;
-            string value = string.Empty;
+            string registerId = string.Empty;
             // rangeIndex must be a valid index into RangeInfoArray. Any type other than Zero reads
             // the full value.
             RangeTypeInfo rangeInfo = RangeInfoArray[rangeIndex];
 
             if (type == CalibrationType.Zero)
             {
-                value = rangeInfo.ZeroValueID;
+                registerId = rangeInfo.ZeroValueID;
             }
             else
             {
-                value = rangeInfo.FullValueID;
+                registerId = rangeInfo.FullValueID;
             }
 
-            value = RepCh(value, ch);
+            registerId = RepCh(registerId, ch);
 
-            if (Framework.Instance.CommunicationManager.ReadAndParseRegister(value, out obj) == false)
+            if (Framework.Instance.CommunicationManager.ReadAndParseRegister(registerId, out obj) == false)
             {
                 // 失敗したら値は無視する
                 return false;

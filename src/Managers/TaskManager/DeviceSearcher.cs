@@ -65,7 +65,7 @@ namespace Welbetor.VZeroSettings.Managers.TaskManager
         /// 検索応答の電文をDeviceSearchResultに変換する。
         /// IPアドレスはByte配列を順番にPraseして文字列を作成する。
         /// </summary>
-        private DeviceSearchResult ConvertToSearcheResult(byte[] data)
+        private DeviceSearchResult ConvertToSearchResult(byte[] data)
         {
             var ascii = new ASCIIEncoding();
             var unicode = Encoding.Unicode;
@@ -139,7 +139,7 @@ namespace Welbetor.VZeroSettings.Managers.TaskManager
         /// <param name="e"></param>
         public void Handler(object sender, DeviceFoundEventArgs e)
         {
-            DeviceSearchResult newItem = this.ConvertToSearcheResult(e.DataArray);
+            DeviceSearchResult newItem = this.ConvertToSearchResult(e.DataArray);
             // 準正常な場合は、nullで戻る
             if (newItem == null) { return; }
 

@@ -23,44 +23,44 @@ namespace Welbetor.VZeroSettings.Managers.TaskManager
 		private Timer mCollectTimer;
 
 		/// <summary>診断条件定義</summary>
-		private readonly List<ProbremDefinitions> INF1_DEFINITIONS = new List<ProbremDefinitions>
+		private readonly List<ProblemDefinitions> INF1_DEFINITIONS = new List<ProblemDefinitions>
 		{
-			new ProbremDefinitions(0x00000040, 1, 1008, "SelfDiagnosisControl.Status.CalError", "SelfDiagnosisControl.Action.CalError"),
-			new ProbremDefinitions(0x00000080, 1, 1108, "SelfDiagnosisControl.Status.RJCError", "SelfDiagnosisControl.Action.RJCError"),
-			new ProbremDefinitions(0x00004000, 2, 1007, "SelfDiagnosisControl.Status.CalError", "SelfDiagnosisControl.Action.CalError"),
-			new ProbremDefinitions(0x00008000, 2, 1107, "SelfDiagnosisControl.Status.RJCError", "SelfDiagnosisControl.Action.RJCError"),
-			new ProbremDefinitions(0x00400000, 3, 1006, "SelfDiagnosisControl.Status.CalError", "SelfDiagnosisControl.Action.CalError"),
-			new ProbremDefinitions(0x00800000, 3, 1106, "SelfDiagnosisControl.Status.RJCError", "SelfDiagnosisControl.Action.RJCError"),
-			new ProbremDefinitions(0x40000000, 4, 1005, "SelfDiagnosisControl.Status.CalError", "SelfDiagnosisControl.Action.CalError"),
-			new ProbremDefinitions(0x80000000, 4, 1105, "SelfDiagnosisControl.Status.RJCError", "SelfDiagnosisControl.Action.RJCError")
+			new ProblemDefinitions(0x00000040, 1, 1008, "SelfDiagnosisControl.Status.CalError", "SelfDiagnosisControl.Action.CalError"),
+			new ProblemDefinitions(0x00000080, 1, 1108, "SelfDiagnosisControl.Status.RJCError", "SelfDiagnosisControl.Action.RJCError"),
+			new ProblemDefinitions(0x00004000, 2, 1007, "SelfDiagnosisControl.Status.CalError", "SelfDiagnosisControl.Action.CalError"),
+			new ProblemDefinitions(0x00008000, 2, 1107, "SelfDiagnosisControl.Status.RJCError", "SelfDiagnosisControl.Action.RJCError"),
+			new ProblemDefinitions(0x00400000, 3, 1006, "SelfDiagnosisControl.Status.CalError", "SelfDiagnosisControl.Action.CalError"),
+			new ProblemDefinitions(0x00800000, 3, 1106, "SelfDiagnosisControl.Status.RJCError", "SelfDiagnosisControl.Action.RJCError"),
+			new ProblemDefinitions(0x40000000, 4, 1005, "SelfDiagnosisControl.Status.CalError", "SelfDiagnosisControl.Action.CalError"),
+			new ProblemDefinitions(0x80000000, 4, 1105, "SelfDiagnosisControl.Status.RJCError", "SelfDiagnosisControl.Action.RJCError")
 		};
 
 		/// <summary>診断条件定義</summary>
-		private readonly List<ProbremDefinitions> INF2_DEFINITIONS = new List<ProbremDefinitions>
+		private readonly List<ProblemDefinitions> INF2_DEFINITIONS = new List<ProblemDefinitions>
 		{
-			new ProbremDefinitions(0x00000040, 5, 1004, "SelfDiagnosisControl.Status.CalError", "SelfDiagnosisControl.Action.CalError"),
-			new ProbremDefinitions(0x00000080, 5, 1104, "SelfDiagnosisControl.Status.RJCError", "SelfDiagnosisControl.Action.RJCError"),
-			new ProbremDefinitions(0x00004000, 6, 1003, "SelfDiagnosisControl.Status.CalError", "SelfDiagnosisControl.Action.CalError"),
-			new ProbremDefinitions(0x00008000, 6, 1103, "SelfDiagnosisControl.Status.RJCError", "SelfDiagnosisControl.Action.RJCError"),
-			new ProbremDefinitions(0x00400000, 7, 1002, "SelfDiagnosisControl.Status.CalError", "SelfDiagnosisControl.Action.CalError"),
-			new ProbremDefinitions(0x00800000, 7, 1102, "SelfDiagnosisControl.Status.RJCError", "SelfDiagnosisControl.Action.RJCError"),
-			new ProbremDefinitions(0x40000000, 8, 1001, "SelfDiagnosisControl.Status.CalError", "SelfDiagnosisControl.Action.CalError"),
-			new ProbremDefinitions(0x80000000, 8, 1101, "SelfDiagnosisControl.Status.RJCError", "SelfDiagnosisControl.Action.RJCError")
+			new ProblemDefinitions(0x00000040, 5, 1004, "SelfDiagnosisControl.Status.CalError", "SelfDiagnosisControl.Action.CalError"),
+			new ProblemDefinitions(0x00000080, 5, 1104, "SelfDiagnosisControl.Status.RJCError", "SelfDiagnosisControl.Action.RJCError"),
+			new ProblemDefinitions(0x00004000, 6, 1003, "SelfDiagnosisControl.Status.CalError", "SelfDiagnosisControl.Action.CalError"),
+			new ProblemDefinitions(0x00008000, 6, 1103, "SelfDiagnosisControl.Status.RJCError", "SelfDiagnosisControl.Action.RJCError"),
+			new ProblemDefinitions(0x00400000, 7, 1002, "SelfDiagnosisControl.Status.CalError", "SelfDiagnosisControl.Action.CalError"),
+			new ProblemDefinitions(0x00800000, 7, 1102, "SelfDiagnosisControl.Status.RJCError", "SelfDiagnosisControl.Action.RJCError"),
+			new ProblemDefinitions(0x40000000, 8, 1001, "SelfDiagnosisControl.Status.CalError", "SelfDiagnosisControl.Action.CalError"),
+			new ProblemDefinitions(0x80000000, 8, 1101, "SelfDiagnosisControl.Status.RJCError", "SelfDiagnosisControl.Action.RJCError")
 		};
 
 		/// <summary>診断条件定義</summary>
-		private readonly List<ProbremDefinitions> INF3_DEFINITIONS = new List<ProbremDefinitions>
+		private readonly List<ProblemDefinitions> INF3_DEFINITIONS = new List<ProblemDefinitions>
 		{
-			new ProbremDefinitions(0x00000001, 0, 3001, "SelfDiagnosisControl.Status.TimeGetError", "SelfDiagnosisControl.Action.TimeGetError"),
-			new ProbremDefinitions(0x00000002, 0, 3002, "SelfDiagnosisControl.Status.TimeSyncError", "SelfDiagnosisControl.Action.TimeSyncError"),
-			new ProbremDefinitions(0x00000100, 0, 3003, "SelfDiagnosisControl.Status.ParameterError", "SelfDiagnosisControl.Action.ParameterError"),
-			new ProbremDefinitions(0x00010000, 0, 3004, "SelfDiagnosisControl.Status.SystemError", "SelfDiagnosisControl.Action.SystemError"),
-			new ProbremDefinitions(0x00020000, 0, 3005, "SelfDiagnosisControl.Status.FRAMError", "SelfDiagnosisControl.Action.FRAMError"),
-			new ProbremDefinitions(0x00040000, 0, 3006, "SelfDiagnosisControl.Status.AFEError", "SelfDiagnosisControl.Action.AFEError")	
+			new ProblemDefinitions(0x00000001, 0, 3001, "SelfDiagnosisControl.Status.TimeGetError", "SelfDiagnosisControl.Action.TimeGetError"),
+			new ProblemDefinitions(0x00000002, 0, 3002, "SelfDiagnosisControl.Status.TimeSyncError", "SelfDiagnosisControl.Action.TimeSyncError"),
+			new ProblemDefinitions(0x00000100, 0, 3003, "SelfDiagnosisControl.Status.ParameterError", "SelfDiagnosisControl.Action.ParameterError"),
+			new ProblemDefinitions(0x00010000, 0, 3004, "SelfDiagnosisControl.Status.SystemError", "SelfDiagnosisControl.Action.SystemError"),
+			new ProblemDefinitions(0x00020000, 0, 3005, "SelfDiagnosisControl.Status.FRAMError", "SelfDiagnosisControl.Action.FRAMError"),
+			new ProblemDefinitions(0x00040000, 0, 3006, "SelfDiagnosisControl.Status.AFEError", "SelfDiagnosisControl.Action.AFEError")	
 		};
 
 		/// <summary>診断情報収集対象レジスタ</summary>
-		private readonly List<TargetRegister> RESISTER_DEFINITIONS = new List<TargetRegister>()
+		private readonly List<TargetRegister> REGISTER_DEFINITIONS = new List<TargetRegister>()
 		{
 			new TargetRegister("INF1_1","INF1_2","INF1_3","INF_TIME1_1", "INF_TIME1_2"),
 			new TargetRegister("INF2_1","INF2_2","INF2_3","INF_TIME2_1", "INF_TIME2_2"),
@@ -110,10 +110,10 @@ namespace Welbetor.VZeroSettings.Managers.TaskManager
 			public const string HEAD_REGISTER_2ND = "INF_TIME11_1";
 
 			/// <summary>最大リトライ回数</summary>
-			public const int CollectRetyMax = 3;
+			public const int CollectRetryMax = 3;
 
 			/// <summary>リトライ間隔 mS</summary>
-			public const int CollectRetySpan = 100;
+			public const int CollectRetrySpan = 100;
 		}
 
 		public DiagnosisCollector()
@@ -144,7 +144,7 @@ namespace Welbetor.VZeroSettings.Managers.TaskManager
 				// Enabled also starts the periodic timer, so timer ticks can overlap the retries
 				// here.
 				mCollectTimer.Enabled = true;
-				// One first try plus up to CollectRetyMax retries: with CollectRetyMax = 3 there
+				// One first try plus up to CollectRetryMax retries: with CollectRetryMax = 3 there
 				// are at most 4 reads, 100 ms apart. The loop stops early on success or when the
 				// progress dialog is cancelled.
 				do
@@ -162,15 +162,15 @@ namespace Welbetor.VZeroSettings.Managers.TaskManager
 						break;
 					}
 
-					Thread.Sleep(Const.CollectRetySpan);
+					Thread.Sleep(Const.CollectRetrySpan);
 					retryCount++;
-				} while (retryCount <= Const.CollectRetyMax);
+				} while (retryCount <= Const.CollectRetryMax);
 
-				// retryCount ends above CollectRetyMax only when every try failed; a cancel or a
+				// retryCount ends above CollectRetryMax only when every try failed; a cancel or a
 				// success leaves it at or below the limit, so no error is shown.
 				Managers.ScreenManager.ScreenManager.AbortProgressDialog();
 				// リトライ回数を超えた場合はエラー
-				if (retryCount > Const.CollectRetyMax)
+				if (retryCount > Const.CollectRetryMax)
 				{
 					Util.ShowError(Framework.GetString("SelfDiagnosisControl.GetFailed"));
 				}
@@ -293,9 +293,9 @@ namespace Welbetor.VZeroSettings.Managers.TaskManager
 		/// <summary>
 		/// DiagInfo に変換する
 		/// </summary>
-		private DiagnosisResult ConvertToDiagnosisInfo(ProbremDefinitions def)
+		private DiagnosisResult ConvertToDiagnosisInfo(ProblemDefinitions def)
 		{
-			string probremString = (string)Framework.GetResource(def.ProbremResources);
+			string problemString = (string)Framework.GetResource(def.ProblemResources);
 
 			string howToString = (string)Framework.GetResource(def.HowToResources);
 
@@ -304,12 +304,12 @@ namespace Welbetor.VZeroSettings.Managers.TaskManager
 			{
 				// Channel-specific messages get a prefix. For example, channel 3 with the text "X"
 				// becomes "CH3:X".
-				probremString = "CH" + def.Ch.ToString() + ":" + probremString;
+				problemString = "CH" + def.Ch.ToString() + ":" + problemString;
 			}
 
 			return new DiagnosisResult()
 			{
-				ProblemString = probremString,
+				ProblemString = problemString,
 				HowToString = howToString,
 				Priority = def.Priority,
 			};
@@ -400,28 +400,28 @@ namespace Welbetor.VZeroSettings.Managers.TaskManager
 				var executeIndex = 20 * index;
 
 				// Time1
-				var subby = buffer.GetRange(executeIndex, 4);
-				value.Time1 = (uint)Util.ParseByTypename("UInt32", subby.ToArray());
+				var fieldBytes = buffer.GetRange(executeIndex, 4);
+				value.Time1 = (uint)Util.ParseByTypename("UInt32", fieldBytes.ToArray());
 				executeIndex += 4;
 
 				// Time 2
-				subby = buffer.GetRange(executeIndex, 4);
-				value.Time2 = (uint)Util.ParseByTypename("UInt32", subby.ToArray());
+				fieldBytes = buffer.GetRange(executeIndex, 4);
+				value.Time2 = (uint)Util.ParseByTypename("UInt32", fieldBytes.ToArray());
 				executeIndex += 4;
 
 				// Inf Header1
-				subby = buffer.GetRange(executeIndex, 4);
-				value.Inf1 = (uint)Util.ParseByTypename("UInt32", subby.ToArray());
+				fieldBytes = buffer.GetRange(executeIndex, 4);
+				value.Inf1 = (uint)Util.ParseByTypename("UInt32", fieldBytes.ToArray());
 				executeIndex += 4;
 
 				// Inf Header2
-				subby = buffer.GetRange(executeIndex, 4);
-				value.Inf2 = (uint)Util.ParseByTypename("UInt32", subby.ToArray());
+				fieldBytes = buffer.GetRange(executeIndex, 4);
+				value.Inf2 = (uint)Util.ParseByTypename("UInt32", fieldBytes.ToArray());
 				executeIndex += 4;
 
 				// Inf Header3
-				subby = buffer.GetRange(executeIndex, 4);
-				value.Inf3 = (uint)Util.ParseByTypename("UInt32", subby.ToArray());
+				fieldBytes = buffer.GetRange(executeIndex, 4);
+				value.Inf3 = (uint)Util.ParseByTypename("UInt32", fieldBytes.ToArray());
 				executeIndex += 4;
 				valueList.Add(value);
 			}
@@ -497,7 +497,7 @@ namespace Welbetor.VZeroSettings.Managers.TaskManager
 		/// <summary>
 		/// 診断条件情報を格納するためのクラス。
 		/// </summary>
-		private class ProbremDefinitions
+		private class ProblemDefinitions
 		{
 			/// <summary>入力チャンネル</summary>
 			public int Ch;
@@ -509,7 +509,7 @@ namespace Welbetor.VZeroSettings.Managers.TaskManager
 			public uint ErrorBit;
 
 			/// <summary>問題や診断結果のリソース名</summary>
-			public string ProbremResources;
+			public string ProblemResources;
 
 			/// <summary>対処法のリソース名</summary>
 			public string HowToResources;
@@ -518,11 +518,11 @@ namespace Welbetor.VZeroSettings.Managers.TaskManager
 			/// The parameter order is bit, channel, priority, but the fields are assigned in a
 			/// different order, so keep the definition tables in the parameter order.
 			/// </summary>
-			public ProbremDefinitions(uint errorBit, int ch, int priority, string probremSrc, string howToSrc)
+			public ProblemDefinitions(uint errorBit, int ch, int priority, string problemSrc, string howToSrc)
 			{
 				ErrorBit = errorBit;
 				Priority = priority;
-				ProbremResources = probremSrc;
+				ProblemResources = problemSrc;
 				HowToResources = howToSrc;
 				Ch = ch;
 			}

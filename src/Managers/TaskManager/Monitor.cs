@@ -46,7 +46,7 @@ using Welbetor.VZeroSettings.Managers.SettingsManager;
                 OverScaleP = 1,
                 OverScaleM = 2,
                 BurnOutP = 8,
-                BunrOutM = 9,
+                BurnOutM = 9,
                 ADCError = 10,
             }
 
@@ -54,7 +54,7 @@ using Welbetor.VZeroSettings.Managers.SettingsManager;
             /// The low six bits carry the minor error code; the top two bits are independent
             /// calibration and RJC flags.
             /// </summary>
-            private const byte MINOR_ERROPR_MASK = 0b00111111;
+            private const byte MINOR_ERROR_MASK = 0b00111111;
             private const byte CALIBERROR_BIT = 0b01000000;
             private const byte RJCERROR_BIT = 0b10000000;
 
@@ -62,8 +62,8 @@ using Welbetor.VZeroSettings.Managers.SettingsManager;
             private const string RJCErrorResource = "MonitorControl.ChError.RJC";
             private const string OverScalePResource = "MonitorControl.ChError.OverScaleP";
             private const string OverScaleMResource = "MonitorControl.ChError.OverScaleM";
-            private const string BunrOutPResource = "MonitorControl.ChError.BurnP";
-            private const string BurnOutMPResource = "MonitorControl.ChError.BurnM";
+            private const string BurnOutPResource = "MonitorControl.ChError.BurnP";
+            private const string BurnOutMResource = "MonitorControl.ChError.BurnM";
             private const string ADCErrorResource = "MonitorControl.ChError.AD";
 
             public MinorErrorDef MinorError { get; set; }
@@ -83,7 +83,7 @@ using Welbetor.VZeroSettings.Managers.SettingsManager;
             {
                 // Codes outside the enum still cast without error; GetOverStatus and
                 // GetErrorString then treat them as None or empty.
-                MinorError = (MinorErrorDef)(data & MINOR_ERROPR_MASK);
+                MinorError = (MinorErrorDef)(data & MINOR_ERROR_MASK);
                 IsCalibrationError = ((data & CALIBERROR_BIT) != 0);
                 IsRJCError = ((data & RJCERROR_BIT) != 0);
             }
@@ -105,7 +105,7 @@ using Welbetor.VZeroSettings.Managers.SettingsManager;
                     case MinorErrorDef.OverScaleM:
                         return OverStatus.Lower;
 
-                    case MinorErrorDef.BunrOutM:
+                    case MinorErrorDef.BurnOutM:
                         return OverStatus.Lower;
 
                     default:
@@ -136,10 +136,10 @@ using Welbetor.VZeroSettings.Managers.SettingsManager;
                         return Framework.GetString(OverScaleMResource);
 
                     case MinorErrorDef.BurnOutP:
-                        return Framework.GetString(BunrOutPResource);
+                        return Framework.GetString(BurnOutPResource);
 
-                    case MinorErrorDef.BunrOutM:
-                        return Framework.GetString(BurnOutMPResource);
+                    case MinorErrorDef.BurnOutM:
+                        return Framework.GetString(BurnOutMResource);
 
                     case MinorErrorDef.ADCError:
                         return Framework.GetString(ADCErrorResource);
@@ -188,7 +188,7 @@ using Welbetor.VZeroSettings.Managers.SettingsManager;
         /// </summary>
         public bool GetCurrentChStatus()
         {
-            for (int ch = 1; ch <= 8; ch++)
+            for (int ch = 1; ch <= Commons.Const.ChannelMax; ch++)
             {
                 string statusID = string.Format("STS_CH{0}", ch);
                 object objStatus;
@@ -203,7 +203,7 @@ using Welbetor.VZeroSettings.Managers.SettingsManager;
             return true;
         }
 
-        public string GetErroString(int ch)
+        public string GetErrorString(int ch)
         {
             return StatusDic[ch].GetErrorString();
         }
@@ -218,7 +218,7 @@ using Welbetor.VZeroSettings.Managers.SettingsManager;
             return SettingsDic;
         }
 
-        public void ChangeMoniteringParam(int samplingNum, int samplingSpan)
+        public void ChangeMonitoringParam(int samplingNum, int samplingSpan)
         {
             //モニタリング周期時間の変更
             if (DataTimer != null)
@@ -260,7 +260,7 @@ using Welbetor.VZeroSettings.Managers.SettingsManager;
             DataTimer.Start();
 
             //モニタリングログ開始
-            Framework.Instance.LogManager.StartMoniteringLog();
+            Framework.Instance.LogManager.StartMonitoringLog();
             return true;
         }
 
@@ -274,7 +274,7 @@ using Welbetor.VZeroSettings.Managers.SettingsManager;
             }
 
             //モニタリングログ停止
-            Framework.Instance.LogManager.StopMoniteringLog();
+            Framework.Instance.LogManager.StopMonitoringLog();
             DataTimer?.Stop();
             DataTimer?.Dispose();
             DataTimer = null;

@@ -48,7 +48,7 @@ namespace Welbetor.VZeroSettings.Managers.TaskManager
         };
 
         //変換対象３：正負の変換
-        public static Dictionary<string, int> FLOATCONVERT_TARGET_ID_ARRAY = new Dictionary<string, int>
+        public static Dictionary<string, int> FLOATCONVERT_TARGET_ID_DIC = new Dictionary<string, int>
         {
             {"ERJC_CH", 1},
         };
@@ -118,14 +118,14 @@ namespace Welbetor.VZeroSettings.Managers.TaskManager
                 SDP_TARGET_DIC.Add(ch, tempSdp);
 
                 var tempRange= new List<string>();
-                foreach(var sdpId in FLOATCONVERT_TARGET_ID_ARRAY_BY_RANGE)
+                foreach(var rangeId in FLOATCONVERT_TARGET_ID_ARRAY_BY_RANGE)
                 {
-                    tempRange.Add(sdpId + chStr);
+                    tempRange.Add(rangeId + chStr);
                 }
                 RANGE_TARGET_DIC.Add(ch, tempRange);
 
                 var tempTarget = new Dictionary<string, int>();
-                foreach(var fixedConv in FLOATCONVERT_TARGET_ID_ARRAY)
+                foreach(var fixedConv in FLOATCONVERT_TARGET_ID_DIC)
                 {
                     tempTarget.Add(fixedConv.Key + chStr, fixedConv.Value);
                 }
@@ -216,8 +216,7 @@ namespace Welbetor.VZeroSettings.Managers.TaskManager
             ReplaceReadAddrToWriteAddr(ref targetArray);
 
             //設定の書き込み
-            var mgr = Framework.Instance.SettingsManager;
-            if (mgr.SetSettings(targetArray, isNeedEtherSW, out error) == false)
+            if (Framework.Instance.SettingsManager.SetSettings(targetArray, isNeedEtherSW, out error) == false)
             {
                 ScreenManager.ScreenManager.AbortProgressDialog();
                 return false;
@@ -357,16 +356,16 @@ namespace Welbetor.VZeroSettings.Managers.TaskManager
         private void ReplaceReadAddrToWriteAddr(ref List<KeyValuePair<string, string>> targetArray)
         {
             // The list is edited in place by index, so renaming keeps the order of the items.
-            for (int itemCount = 0; itemCount < targetArray.Count; itemCount++)
+            for (int index = 0; index < targetArray.Count; index++)
             {
-                var id = targetArray[itemCount].Key;
-                var value = targetArray[itemCount].Value;
+                var id = targetArray[index].Key;
+                var value = targetArray[index].Value;
                 if (ADDR_REPLACE_TARGET_DIC.ContainsKey(id))
                 {
                     id = ADDR_REPLACE_TARGET_DIC[id];
 
                     //targetArrayにリストとして再登録する
-                    targetArray[itemCount] = new KeyValuePair<string, string>(id, value);
+                    targetArray[index] = new KeyValuePair<string, string>(id, value);
                 }
             }
         }

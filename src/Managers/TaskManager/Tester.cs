@@ -26,7 +26,7 @@ namespace Welbetor.VZeroSettings.Managers.TaskManager
             logMgr.LogLevel = logMgr.LOGLV_LOW;
             for (int num = 0; num < 60 * 2; num++)
             {
-                logMgr.ConfigLog(true, num.ToString(), (1).ToString(), (2).ToString());
+                logMgr.ConfigLog(true, num.ToString(), "1", "2");
             }
         }
     }

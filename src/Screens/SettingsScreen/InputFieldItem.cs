@@ -415,7 +415,7 @@ namespace Welbetor.VZeroSettings.Screens.SettingsScreen
                         return true;
                     }
                 }
-                foreach (string sdpIDStr in Managers.TaskManager.SettingsUpdater.FLOATCONVERT_TARGET_ID_ARRAY.Keys)
+                foreach (string sdpIDStr in Managers.TaskManager.SettingsUpdater.FLOATCONVERT_TARGET_ID_DIC.Keys)
                 {
                     if (sdpIDStr + i.ToString() == Settings.ID)
                     {

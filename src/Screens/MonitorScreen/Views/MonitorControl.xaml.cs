@@ -401,7 +401,7 @@ namespace Welbetor.VZeroSettings.Screens.MonitorScreen.Views
                 int channel = tabContent.Channel;
                 int index = channel - 1;
 
-                tabContent.ErrorStatus = MoniterManager?.GetErroString(channel);
+                tabContent.ErrorStatus = MoniterManager?.GetErrorString(channel);
                 //エラー状態
                 if (string.IsNullOrEmpty(tabContent.ErrorStatus))
                 {
@@ -947,7 +947,7 @@ namespace Welbetor.VZeroSettings.Screens.MonitorScreen.Views
             mRedrawTimer.Interval = xAxisSettings.RedrawInterval;
 
             //monitor処理に状態更新
-            MoniterManager?.ChangeMoniteringParam(xAxisSettings.PlotNum, xAxisSettings.StepRange);
+            MoniterManager?.ChangeMonitoringParam(xAxisSettings.PlotNum, xAxisSettings.StepRange);
 
             // The monitor's sample interval becomes the step size. The timer uses RedrawInterval,
             // which can be longer, so several samples arrive per redraw for the longer spans.
