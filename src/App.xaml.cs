@@ -72,8 +72,7 @@ namespace Welbetor.VZeroSettings
                 // Resource files use underscores, for example "ja-JP" becomes
                 // "Strings_ja_JP.xaml".
                 name = name.Replace('-', '_');
-                var source = new Uri(string.Format(STRINGS_CULTURE_PATH, name), UriKind.Relative);
-                mStringsResource.Source = source;
+                mStringsResource.Source = new Uri(string.Format(STRINGS_CULTURE_PATH, name), UriKind.Relative);
                 this.Resources.MergedDictionaries.Add(mStringsResource);
             }
             catch (Exception e)

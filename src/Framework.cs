@@ -73,7 +73,7 @@ namespace Welbetor.VZeroSettings
             }
             ScreenManager = new ScreenManager();
             TaskManager = new TaskManager();
-            CommunicationManager.DisconnectedEvent += DisconectedEventHandler; ;
+            CommunicationManager.DisconnectedEvent += DisconnectedEventHandler;
             ScreenManager.ShowMainWindow();
 
             return true;
@@ -149,7 +149,7 @@ namespace Welbetor.VZeroSettings
         {
             if (CommunicationManager != null)
             {
-                CommunicationManager.DisconnectedEvent -= DisconectedEventHandler;
+                CommunicationManager.DisconnectedEvent -= DisconnectedEventHandler;
                 CommunicationManager.Dispose();
             }
         }
@@ -162,7 +162,7 @@ namespace Welbetor.VZeroSettings
             e.Handled = true;
         }
 
-        private void DisconectedEventHandler(object sender, System.EventArgs e)
+        private void DisconnectedEventHandler(object sender, System.EventArgs e)
         {
             ScreenManager?.ResetScreens();
         }

@@ -13,10 +13,10 @@ namespace Welbetor.VZeroSettings.Commons
         public const int IDPASS_STRING_MAX = 16;
 
         ////UI表示用最大ID・PASS文字数(バイト数)
-        public const int STRANGE_BYTE_MAX = IDPASS_STRING_MAX * 2  + 1;
+        public const int IDPASS_BYTE_MAX = IDPASS_STRING_MAX * 2  + 1;
 
         //ToString時のフォーマット
-        public const string FlowPointFormat = "F4";
+        public const string FloatPointFormat = "F4";
         /// <summary>
         /// Each TYPE_ value equals the .NET Type.Name of its primitive, such as typeof(byte).Name
         /// == "Byte". They must stay const because Util uses them as switch case labels.
@@ -173,11 +173,11 @@ namespace Welbetor.VZeroSettings.Commons
 
             {
                 /* Range 15  2kΩ */
-                14, new InputSignalType(14,InputSignalType.SignalType.Resister, new SignalRange(SignalRange.UnitType.ohm, 2, 0.00M,200.00M) ,null)
+                14, new InputSignalType(14,InputSignalType.SignalType.Resistor, new SignalRange(SignalRange.UnitType.ohm, 2, 0.00M,200.00M) ,null)
             },
             {
                 /* Range 16  20kΩ */
-                15, new InputSignalType(15,InputSignalType.SignalType.Resister, new SignalRange(SignalRange.UnitType.ohm, 1, 0.0M,2000.0M) ,null)
+                15, new InputSignalType(15,InputSignalType.SignalType.Resistor, new SignalRange(SignalRange.UnitType.ohm, 1, 0.0M,2000.0M) ,null)
             },
 
             {

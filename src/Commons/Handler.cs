@@ -227,7 +227,7 @@ namespace Welbetor.VZeroSettings.Commons {
                 // The caret target is computed before Text is replaced, because assigning Text
                 // resets the caret. IME text is already in the box, so the caret already stands
                 // after it.
-                int tb = (textBox.SelectionStart + (e.TextComposition is FrameworkTextComposition ? 0 : e.Text.Length));
+                int caretIndex = (textBox.SelectionStart + (e.TextComposition is FrameworkTextComposition ? 0 : e.Text.Length));
 
                 string text = textBox.Text;
                 // IME (FrameworkTextComposition) text is already in the box when this handler
@@ -236,7 +236,7 @@ namespace Welbetor.VZeroSettings.Commons {
                 {//単一文字入力時は文字が未入力状態なので、選択範囲をカーソル位置の入力で置き換える
                     text = text.Remove(textBox.SelectionStart, textBox.SelectionLength).Insert(textBox.SelectionStart, e.Text);
                     //33byte制限を超える単一文字入力は受け付けない (途中に入力して末尾が切れないように)
-                    if (System.Text.Encoding.Unicode.GetByteCount(text) > Const.STRANGE_BYTE_MAX)
+                    if (System.Text.Encoding.Unicode.GetByteCount(text) > Const.IDPASS_BYTE_MAX)
                     {
                         e.Handled = true;
                         return;
@@ -244,7 +244,7 @@ namespace Welbetor.VZeroSettings.Commons {
                 }
 
                 //IME入力分を結合して、33byte制限を超える分を切り取る
-                if (System.Text.Encoding.Unicode.GetByteCount(text) > Const.STRANGE_BYTE_MAX)
+                if (System.Text.Encoding.Unicode.GetByteCount(text) > Const.IDPASS_BYTE_MAX)
                 {
                     // UTF-16 takes 2 bytes per code unit, so 17 units are 34 bytes, which exceeds
                     // 33, and only the first 16 are kept.
@@ -252,7 +252,7 @@ namespace Welbetor.VZeroSettings.Commons {
                 }
 
                 textBox.Text = text;
-                textBox.CaretIndex = tb;
+                textBox.CaretIndex = caretIndex;
                 e.Handled = true;
             }
         }

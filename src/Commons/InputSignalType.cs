@@ -11,7 +11,7 @@ namespace Welbetor.VZeroSettings.Commons {
             OFF,
             Voltage,
             UniSignal,
-            Resister,
+            Resistor,
             TC,
             RTD
         }
@@ -34,7 +34,7 @@ namespace Welbetor.VZeroSettings.Commons {
         /// <summary>
         /// The constructor never assigns this property, so it stays null.
         /// </summary>
-        public string NameResouceID { get; private set; }
+        public string NameResourceID { get; private set; }
 
         public InputSignalType(int id, SignalType type, SignalRange range1, SignalRange range2) {
             this.ID = id;
@@ -48,7 +48,7 @@ namespace Welbetor.VZeroSettings.Commons {
         /// </summary>
         /// <param name="typeInfo"></param>
         /// <returns></returns>
-        public static bool IsTempatureInput(InputSignalType typeInfo) {
+        public static bool IsTemperatureInput(InputSignalType typeInfo) {
             // Only TC and RTD entries carry a temperature range in the table.
             if (typeInfo.SType == InputSignalType.SignalType.TC || typeInfo.SType == InputSignalType.SignalType.RTD) {
                 return true;

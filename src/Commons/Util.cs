@@ -111,8 +111,8 @@ namespace Welbetor.VZeroSettings.Commons {
         public static long ConvertToUnixTimeValue(DateTime dateTime) {
             // The implicit conversion treats Local and Unspecified kinds as local time, so the
             // local time returned by ConvertFromUnixTimeValue converts back to the same seconds.
-            DateTimeOffset dateTimeUtc = dateTime;
-            return dateTimeUtc.ToUnixTimeSeconds();
+            DateTimeOffset dateTimeOffset = dateTime;
+            return dateTimeOffset.ToUnixTimeSeconds();
         }
                 
         /// <summary>
@@ -331,15 +331,11 @@ namespace Welbetor.VZeroSettings.Commons {
         /// <param name="srcString">変換したい文字列</param>
         /// <returns></returns>
         public static object ParseByTypename(string type, string srcString) {
-            object ret = null;
-
             // The string's UTF-16 bytes are reinterpreted rather than parsed as digits: "A" gives
             // bytes 41 00, which after the reversal read as UInt16 0x4100.
             byte[] unicodeByteString = Encoding.Unicode.GetBytes(srcString);
 
-            ret = ParseByTypename(type, unicodeByteString);
-
-            return ret;
+            return ParseByTypename(type, unicodeByteString);
         }
 
         /// <summary>
@@ -406,13 +402,13 @@ namespace Welbetor.VZeroSettings.Commons {
             // The float literal 0.1f widens to 0.100000001..., so the result carries a small
             // error.
             double d = value;
-            double value1 = 0.1f;
+            double scale = 0.1f;
 
             //0.1のpoint乗して、
-            value1 = Math.Pow(value1, int.Parse(point));
+            scale = Math.Pow(scale, int.Parse(point));
 
             //float値を返す
-            return (float)(d * value1);
+            return (float)(d * scale);
         }
 
         /// <summary>
@@ -438,7 +434,7 @@ namespace Welbetor.VZeroSettings.Commons {
             // Casting a double to decimal rounds to 15 significant digits, so 0.1^2 becomes
             // exactly 0.01, and 1234 with point 2 gives 12.34.
             decimal temp = (decimal)Math.Pow(0.1, point);
-            return ((decimal)val) * temp;
+            return val * temp;
         }
         
 
@@ -633,7 +629,7 @@ namespace Welbetor.VZeroSettings.Commons {
             textBox?.InputBindings.Add(new KeyBinding(ApplicationCommands.NotACommand, Key.Space, ModifierKeys.None));
             textBox?.InputBindings.Add(new KeyBinding(ApplicationCommands.NotACommand, Key.Space, ModifierKeys.Shift));
         }
-        public static string RepraceSafeCharacter(string rawString) {
+        public static string ReplaceSafeCharacter(string rawString) {
             string sanitizedFileName = rawString;
             // Each character that is invalid in a file name becomes 'x': "a/b:c" becomes "axbxc".
             foreach (char invalidChar in Path.GetInvalidFileNameChars()) {

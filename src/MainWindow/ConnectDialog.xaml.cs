@@ -79,7 +79,7 @@ namespace Welbetor.VZeroSettings.MainWindow
 		{
 		}
 
-		public void SetConnectSwitcheEnable(bool isEnable)
+		public void SetConnectButtonEnable(bool isEnable)
 		{
 			if (isEnable)
 			{
@@ -179,7 +179,7 @@ namespace Welbetor.VZeroSettings.MainWindow
 			if (selectedTabItem?.ContentUI is SearchControl)
 			{
 				mSearchControl?.StartSearch();
-				SetConnectSwitcheEnable(false);
+				SetConnectButtonEnable(false);
 			}
 			else
 			{
@@ -187,11 +187,11 @@ namespace Welbetor.VZeroSettings.MainWindow
 
 				if (mInputControl?.IsValidParameters() == true)
 				{
-					SetConnectSwitcheEnable(true);
+					SetConnectButtonEnable(true);
 				}
 				else
 				{
-					SetConnectSwitcheEnable(false);
+					SetConnectButtonEnable(false);
 				}
 			}
 

@@ -134,14 +134,14 @@ namespace Welbetor.VZeroSettings.MainWindow
 		private ObservableCollection<string> GetComPorts()
 		{
 			var portsNames = SerialPort.GetPortNames();
-			var poatsNamesobject = new ObservableCollection<string>();
+			var portNameList = new ObservableCollection<string>();
 
 			foreach (var port in portsNames)
 			{
-				poatsNamesobject.Add(port);
+				portNameList.Add(port);
 			}
 
-			return poatsNamesobject;
+			return portNameList;
 		}
 
 		private void AnyText_TextChanged(object sender, TextChangedEventArgs e)

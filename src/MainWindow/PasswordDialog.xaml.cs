@@ -76,8 +76,6 @@ namespace Welbetor.VZeroSettings.MainWindow
         /// <returns>true：OK、false：NG</returns>
         private bool IsValidParameters()
         {
-            bool ret = false;
-
             // Only emptiness is checked here; the characters themselves are restricted by the
             // preview input and paste handlers.
             if ( !string.IsNullOrEmpty(this.uiUserID.Text) && !string.IsNullOrEmpty(this.uiPassword.Password))
@@ -85,7 +83,7 @@ namespace Welbetor.VZeroSettings.MainWindow
                 return true;
             }
 
-            return ret;
+            return false;
 
         }
 

@@ -82,10 +82,10 @@ namespace Welbetor.VZeroSettings.MainWindow
 				mConnectTargetList.Clear();
 
 				//Locale反映
-				var outputCalture = new CultureInfo(Const.CultureJP, false);
+				var outputCulture = new CultureInfo(Const.CultureJP, false);
 				if (Framework.Instance.SettingsManager.ToolSettings.ToolSettingsGeneral.Language == Const.CultureUS)
 				{
-					outputCalture = new CultureInfo(Const.CultureUS);
+					outputCulture = new CultureInfo(Const.CultureUS);
 				}
 
 				foreach (var device in Framework.Instance.TaskManager.DeviceSearcher.DeviceSearchResultList)
@@ -98,7 +98,7 @@ namespace Welbetor.VZeroSettings.MainWindow
 							Tag = device.Tag,
 							IPAddress = device.IP,
 							SerialNum = device.Serial,
-							LastAccess = device.LastUpdate.ToString("F", outputCalture)
+							LastAccess = device.LastUpdate.ToString("F", outputCulture)
 						};
 						mConnectTargetList.Add(item);
 					}
@@ -119,11 +119,11 @@ namespace Welbetor.VZeroSettings.MainWindow
 				OwnerDialog.ConnectionMethod = Const.ConnectionMethodEther;
 				OwnerDialog.IP = SelectedIP;
 
-				OwnerDialog.SetConnectSwitcheEnable(true);
+				OwnerDialog.SetConnectButtonEnable(true);
 			}
 			else
 			{
-				OwnerDialog.SetConnectSwitcheEnable(false);
+				OwnerDialog.SetConnectButtonEnable(false);
 			}
 
 			// Marking the event handled keeps this selection change from reaching the TabControl's

@@ -343,7 +343,7 @@ namespace Welbetor.VZeroSettings.Managers.TaskManager
             var range = signalInfo.Range1;
             // Temperature inputs shown in the F unit use Range2, which can carry a different point
             // position.
-            if (InputSignalType.IsTempatureInput(signalInfo) == true && unit == Const.UNIT_F)
+            if (InputSignalType.IsTemperatureInput(signalInfo) == true && unit == Const.UNIT_F)
             {
                 range = signalInfo.Range2;
             }

@@ -27,7 +27,7 @@ namespace Welbetor.VZeroSettings.Resources.Controls
         private static SolidColorBrush OnColor;
         private static SolidColorBrush OffColor;
         private static SolidColorBrush DisableColor;
-        private const string STRINGS_COLOR_PATH = "/Resources/Colors.xaml";
+        private const string COLORS_PATH = "/Resources/Colors.xaml";
 
         // Constructor
         public ToggleSwitch()
@@ -37,7 +37,7 @@ namespace Welbetor.VZeroSettings.Resources.Controls
             // leaves that brush null.
             var dic = new ResourceDictionary()
             {
-                Source = new Uri(STRINGS_COLOR_PATH, UriKind.Relative)
+                Source = new Uri(COLORS_PATH, UriKind.Relative)
             };
             OnColor = dic["Colors.C_45"] as SolidColorBrush;
             OffColor = dic["Colors.C_09"] as SolidColorBrush;

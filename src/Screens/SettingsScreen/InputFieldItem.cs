@@ -1101,7 +1101,7 @@ namespace Welbetor.VZeroSettings.Screens.SettingsScreen
             // SIGNAL_RANGE_DIC.
             InputSignalType range = Commons.Const.SIGNAL_RANGE_DIC[int.Parse(inputTypeSet.Value)];
             SignalRange showRange = range.Range1;
-            if (InputSignalType.IsTempatureInput(range))
+            if (InputSignalType.IsTemperatureInput(range))
             {
                 var unit = DataSource.Find(n => n.ID == "UNIT_" + chName).Value;
                 if (unit == Commons.Const.UNIT_F.ToString())

@@ -43,9 +43,9 @@ namespace Welbetor.VZeroSettings.Screens.SaveApplyScreen.Views
         {
             var tag = Framework.Instance.SettingsManager.GetVenusZeroTagLocal();
             // The device tag becomes part of the default file name, e.g.
-            // "<ApplicationName>_<tag>.vza", so it is passed through Util.RepraceSafeCharacter
+            // "<ApplicationName>_<tag>.vza", so it is passed through Util.ReplaceSafeCharacter
             // first.
-            tag = Util.RepraceSafeCharacter(tag);
+            tag = Util.ReplaceSafeCharacter(tag);
             var fileName = string.Format("{0}_{1}.vza", Const.ApplicationName, tag);
             SaveFileDialog saveFileDialog = new SaveFileDialog
             {

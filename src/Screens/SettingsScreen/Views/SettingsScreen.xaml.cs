@@ -387,7 +387,7 @@ namespace Welbetor.VZeroSettings.Screens.SettingsScreen.Views
                 // parse as an int that is present there.
                 InputSignalType typeInfo = Commons.Const.SIGNAL_RANGE_DIC[int.Parse(typeStr)];
 
-                if (InputSignalType.IsTempatureInput(typeInfo))
+                if (InputSignalType.IsTemperatureInput(typeInfo))
                 {
                     this.mInputAnalogView.ChannelControlList[i - 1].uiUnitForm.IsEnabled = true;
                 }
@@ -551,7 +551,7 @@ namespace Welbetor.VZeroSettings.Screens.SettingsScreen.Views
         private bool IsVoltageOhmInput(InputSignalType typeInfo)
         {
             // 電圧入力・抵抗入力・ユニバーサル入力ON
-            if (typeInfo.SType == InputSignalType.SignalType.Resister
+            if (typeInfo.SType == InputSignalType.SignalType.Resistor
                 || typeInfo.SType == InputSignalType.SignalType.Voltage
                 || typeInfo.SType == InputSignalType.SignalType.UniSignal)
             {
@@ -639,7 +639,7 @@ namespace Welbetor.VZeroSettings.Screens.SettingsScreen.Views
                 return null;
 
             InputSignalType typeInfo = Commons.Const.SIGNAL_RANGE_DIC[int.Parse(rangeStr)];
-            if (InputSignalType.IsTempatureInput(typeInfo))
+            if (InputSignalType.IsTemperatureInput(typeInfo))
             {
                 // Temperature inputs use Range1 for Celsius and Range2 for the other unit. All
                 // other inputs always use Range1.
