@@ -261,7 +261,7 @@ namespace Welbetor.VZeroSettings.Managers.CommunicationManager.Modbus
         {
             get
             {
-                return ConnectionMethod.Equals("Ethernet");
+                return ConnectionMethod.Equals(ConnectionMethodEther);
             }
 
         }
