@@ -30,7 +30,7 @@ namespace Welbetor.VZeroSettings.Screens.MonitorScreen.Views
         /// <summary>
         /// プロット情報
         /// </summary>
-        private static readonly PlotInfo[] PROTINFO_LIST = new PlotInfo[]
+        private static readonly PlotInfo[] PLOTINFO_LIST = new PlotInfo[]
         {
             new PlotInfo { Name = "Plot1", ColorResourceName = "Colors.C_51.Color"},
             new PlotInfo { Name = "Plot2", ColorResourceName = "Colors.C_52.Color"},
@@ -47,8 +47,8 @@ namespace Welbetor.VZeroSettings.Screens.MonitorScreen.Views
         {
             public static int X_DIV_NUM = 10;
             public static int Y_DIV_NUM = 10;
-            public static int BORSER_WITH_NORMAL = 1;
-            public static int BORSER_WITH_SELECTED = 3;
+            public static int BORDER_WIDTH_NORMAL = 1;
+            public static int BORDER_WIDTH_SELECTED = 3;
             public static string X_LABEL = "{0}s/div";
             public static int WIDTH_OFFSET = 300;
         }
@@ -210,7 +210,7 @@ namespace Welbetor.VZeroSettings.Screens.MonitorScreen.Views
         /// <summary>
         /// 最新の設定情報
         /// </summary>
-        private Monitor MoniterManager;
+        private Monitor MonitorManager;
 
 
         /// <summary>
@@ -254,13 +254,13 @@ namespace Welbetor.VZeroSettings.Screens.MonitorScreen.Views
         /// </summary>
         public void Show()
         {
-            MoniterManager = Framework.Instance.TaskManager.Monitor;
+            MonitorManager = Framework.Instance.TaskManager.Monitor;
 
             //現在のチャンネル状態を取得
-            MoniterManager?.GetCurrentChStatus();
+            MonitorManager?.GetCurrentChStatus();
 
             //ch毎の設定をもらう
-            mSettingsDic = MoniterManager?.GetMonitorChSettings();
+            mSettingsDic = MonitorManager?.GetMonitorChSettings();
 
             //タブ表示を初期化
             InitializeChTab();
@@ -274,7 +274,7 @@ namespace Welbetor.VZeroSettings.Screens.MonitorScreen.Views
             FixSelectionState();
 
             //監視開始
-            MoniterManager?.StartMonitoring(mDataNum,mRedrawInterval);
+            MonitorManager?.StartMonitoring(mDataNum,mRedrawInterval);
 
             //描画タイマー開始
             mRedrawTimer?.Start();
@@ -288,7 +288,7 @@ namespace Welbetor.VZeroSettings.Screens.MonitorScreen.Views
             // The timer is stopped before monitoring so no redraw is queued against a monitor that
             // has stopped.
             mRedrawTimer?.Stop();
-            MoniterManager?.StopMonitoring();
+            MonitorManager?.StopMonitoring();
         }
 
         /// <summary>
@@ -360,24 +360,24 @@ namespace Welbetor.VZeroSettings.Screens.MonitorScreen.Views
         /// </summary>
         private void InitializeChTab()
         {
-            foreach (StandardTabItemContent channnelContent in ChannelSelectTabItemContentList)
+            foreach (StandardTabItemContent channelContent in ChannelSelectTabItemContentList)
             {
-                var targetChannel = channnelContent.Channel;
-                channnelContent.TabItemIsEnabled = Framework.Instance.SettingsManager.IsChEnabledLocal(targetChannel);
-                channnelContent.TagName = Framework.Instance.SettingsManager.GetChTagLocal(targetChannel);
+                var targetChannel = channelContent.Channel;
+                channelContent.TabItemIsEnabled = Framework.Instance.SettingsManager.IsChEnabledLocal(targetChannel);
+                channelContent.TagName = Framework.Instance.SettingsManager.GetChTagLocal(targetChannel);
 
                 var targetChannelIndex = targetChannel - 1;
-                ChannelCheckBoxList[targetChannelIndex].IsEnabled = channnelContent.TabItemIsEnabled;
-                channnelContent.ShowMonitorValue = channnelContent.TabItemIsEnabled;
+                ChannelCheckBoxList[targetChannelIndex].IsEnabled = channelContent.TabItemIsEnabled;
+                channelContent.ShowMonitorValue = channelContent.TabItemIsEnabled;
 
                 var unitType = Framework.Instance.SettingsManager.GetChUnitTypeLocal(targetChannel);
-                channnelContent.MonitorUnit = Util.GetUnitString(unitType);
+                channelContent.MonitorUnit = Util.GetUnitString(unitType);
 
                 //SDPの設定があれば、チャンネル毎のタブに反映
                 var setting = Framework.Instance.SettingsManager.FindSettingByIDLocal($"SDP_CH{targetChannel}");
                 if (setting != null)
                 {
-                    channnelContent.MonitorSDP = Int32.Parse(setting.Value);
+                    channelContent.MonitorSDP = Int32.Parse(setting.Value);
                 }
             }
         }
@@ -387,21 +387,21 @@ namespace Welbetor.VZeroSettings.Screens.MonitorScreen.Views
         /// </summary>
         private void UpdateChTab()
         {
-            if (MoniterManager?.ValueBuffer == null)
+            if (MonitorManager?.ValueBuffer == null)
             {
                 return;
             }
 
             // The last sample index is taken from channel 1's row. Every row is read with this
             // index, so all rows are assumed to have the same length.
-            var lastIndex = MoniterManager?.ValueBuffer[0]?.Length - 1;
+            var lastIndex = MonitorManager?.ValueBuffer[0]?.Length - 1;
 
             foreach (StandardTabItemContent tabContent in ChannelSelectTabItemContentList)
             {
                 int channel = tabContent.Channel;
                 int index = channel - 1;
 
-                tabContent.ErrorStatus = MoniterManager?.GetErrorString(channel);
+                tabContent.ErrorStatus = MonitorManager?.GetErrorString(channel);
                 //エラー状態
                 if (string.IsNullOrEmpty(tabContent.ErrorStatus))
                 {
@@ -412,7 +412,7 @@ namespace Welbetor.VZeroSettings.Screens.MonitorScreen.Views
                         tabContent.ShowMonitorValue = true;
 
                         //最新の値を設定
-                        tabContent.MonitorValue = (double)MoniterManager.ValueBuffer[index][lastIndex.Value];
+                        tabContent.MonitorValue = MonitorManager.ValueBuffer[index][lastIndex.Value];
                     }
                     else
                     {
@@ -689,11 +689,11 @@ namespace Welbetor.VZeroSettings.Screens.MonitorScreen.Views
             for (int index = 0; index < Commons.Const.ChannelMax; index++) /*Const.ChannelMax はハード定数*/
             {
                 //プロットの系統名の設定
-                uiChart.Series.Add(PROTINFO_LIST[index].Name);
+                uiChart.Series.Add(PLOTINFO_LIST[index].Name);
                 //プロットはライン
-                uiChart.Series[PROTINFO_LIST[index].Name].ChartType = SeriesChartType.Line;
+                uiChart.Series[PLOTINFO_LIST[index].Name].ChartType = SeriesChartType.Line;
                 //プロットの色
-                uiChart.Series[PROTINFO_LIST[index].Name].Color = Util.MediaColorToDrawingColor((Color)Framework.GetResource(PROTINFO_LIST[index].ColorResourceName));
+                uiChart.Series[PLOTINFO_LIST[index].Name].Color = Util.MediaColorToDrawingColor((Color)Framework.GetResource(PLOTINFO_LIST[index].ColorResourceName));
 
                 //線の太さ
                 int borderWidth = 0;
@@ -702,20 +702,19 @@ namespace Welbetor.VZeroSettings.Screens.MonitorScreen.Views
                 if (Framework.Instance.SettingsManager.IsChEnabledLocal(index+1))
                 {
 
-                    bool checkState = ChannelCheckBoxList[index].IsChecked == true;
-                    if (true == checkState)
+                    if (ChannelCheckBoxList[index].IsChecked == true)
                     {                           
-                        borderWidth = Const.BORSER_WITH_NORMAL;
+                        borderWidth = Const.BORDER_WIDTH_NORMAL;
 
                         //選択中のチャンネルは太くする
                         if (uiChannelSelectTab.SelectedIndex == index)
                         {
-                            borderWidth = Const.BORSER_WITH_SELECTED;
+                            borderWidth = Const.BORDER_WIDTH_SELECTED;
                         }
                     }
                 }
                 //線の太さ
-                uiChart.Series[PROTINFO_LIST[index].Name].BorderWidth = borderWidth;
+                uiChart.Series[PLOTINFO_LIST[index].Name].BorderWidth = borderWidth;
             }
 
 
@@ -731,16 +730,16 @@ namespace Welbetor.VZeroSettings.Screens.MonitorScreen.Views
                 {
                     // If the monitor or its lock is missing, drawing stops here and the chart
                     // keeps only the series created above, without points.
-                    if (MoniterManager?.DataLock == null)
+                    if (MonitorManager?.DataLock == null)
                     {
                         return;
                     }
                     // The lock is taken per sample so that the monitoring side can update the
                     // buffers between points.
-                    lock (MoniterManager.DataLock)
+                    lock (MonitorManager.DataLock)
                     {
-                        double currentValue = (double)MoniterManager.ValueBuffer[ch][plot];
-                        Monitor.OverStatus currentOverStatus = MoniterManager.OverStatusBuffer[ch][plot];
+                        double currentValue = MonitorManager.ValueBuffer[ch][plot];
+                        Monitor.OverStatus currentOverStatus = MonitorManager.OverStatusBuffer[ch][plot];
                         // Over-range samples are pinned to the outer edge of the off band so they
                         // stay visible at the top or bottom instead of leaving the axis.
                         if (currentOverStatus == Monitor.OverStatus.Upper)
@@ -752,7 +751,7 @@ namespace Welbetor.VZeroSettings.Screens.MonitorScreen.Views
                             currentValue = (double)offRangeMin;
                         }
 
-                        uiChart.Series[PROTINFO_LIST[ch].Name].Points.AddXY(positionX, currentValue);
+                        uiChart.Series[PLOTINFO_LIST[ch].Name].Points.AddXY(positionX, currentValue);
                     }
                 }
 
@@ -947,7 +946,7 @@ namespace Welbetor.VZeroSettings.Screens.MonitorScreen.Views
             mRedrawTimer.Interval = xAxisSettings.RedrawInterval;
 
             //monitor処理に状態更新
-            MoniterManager?.ChangeMonitoringParam(xAxisSettings.PlotNum, xAxisSettings.StepRange);
+            MonitorManager?.ChangeMonitoringParam(xAxisSettings.PlotNum, xAxisSettings.StepRange);
 
             // The monitor's sample interval becomes the step size. The timer uses RedrawInterval,
             // which can be longer, so several samples arrive per redraw for the longer spans.
@@ -984,15 +983,15 @@ namespace Welbetor.VZeroSettings.Screens.MonitorScreen.Views
             // with SelectedIndex.
             var target = ChannelCheckBoxList.FindIndex(a => a == currentCheckBox);
 
-            int borderWidth = Const.BORSER_WITH_NORMAL;
+            int borderWidth = Const.BORDER_WIDTH_NORMAL;
             if (target == uiChannelSelectTab.SelectedIndex)
             {
                 //現在表示しているチャンネルと同じならばborderWidthを太くする
-                borderWidth = Const.BORSER_WITH_SELECTED;
+                borderWidth = Const.BORDER_WIDTH_SELECTED;
             }
             // Only the line width changes here. Unchecking does not change it directly; the next
             // UpdatePlot sets unticked traces to width 0.
-            uiChart.Series[PROTINFO_LIST[target].Name].BorderWidth = borderWidth;
+            uiChart.Series[PLOTINFO_LIST[target].Name].BorderWidth = borderWidth;
 
             //画面の設定に保有 
             mScreenSettings.CheckedList[target] = true;
