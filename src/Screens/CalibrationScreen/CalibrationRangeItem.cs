@@ -137,8 +137,7 @@ namespace Welbetor.VZeroSettings.Screens.CalibrationScreen
             mCh = ch;
             mRangeIndex = rangeIndex;
             
-            string rangeName = Framework.Instance.TaskManager.Calibrator.GetRangeName(rangeIndex);
-            mRangeName = rangeName;
+            mRangeName = Framework.Instance.TaskManager.Calibrator.GetRangeName(rangeIndex);
             mLastUpdate = null;
 
             // Create the button

@@ -20,7 +20,7 @@ namespace Welbetor.VZeroSettings.Screens.SettingsScreen
     {
         /// <summary>
         /// Maps a setting ID to its choice list, from device value to resource key.
-        /// InitializeConboBox indexes it directly, so a DROPDOWN item whose ID has no entry throws
+        /// InitializeComboBox indexes it directly, so a DROPDOWN item whose ID has no entry throws
         /// KeyNotFoundException in the constructor. The eight channels of each kind share one
         /// static dictionary instance.
         /// </summary>
@@ -227,7 +227,7 @@ namespace Welbetor.VZeroSettings.Screens.SettingsScreen
                     InputValidationFunc = IsNumberInput;
                     break;
                 case ValidMode.DROPDOWN:
-                    InitializeConboBox((ComboBox)editCon, id);
+                    InitializeComboBox((ComboBox)editCon, id);
                     break;
                 case ValidMode.ONOFF:
                     // DO NOTHING
@@ -426,7 +426,7 @@ namespace Welbetor.VZeroSettings.Screens.SettingsScreen
             return false;
         }
 
-        public void RefleshValue(List<Settings> source)
+        public void RefreshValue(List<Settings> source)
         {
             // DataSource is kept because the IP, MAC and float conversions look up related
             // settings, such as the segment settings and SDP_CHn, in the same list.
@@ -518,11 +518,11 @@ namespace Welbetor.VZeroSettings.Screens.SettingsScreen
                     break;
 
                 case ValidMode.TOGGLEBUTTON:
-                    int prog;
+                    int unitValue;
                     // A value that does not parse leaves both the toggle and the label unchanged.
-                    if (int.TryParse(Settings.Value, out prog))
+                    if (int.TryParse(Settings.Value, out unitValue))
                     {
-                        if (prog == Commons.Const.UNIT_C)
+                        if (unitValue == Commons.Const.UNIT_C)
                         {
                             ((ToggleButton)EditModeControl).IsChecked = true;
                             ((Label)RefModeControl).Content = "℃";
@@ -634,11 +634,11 @@ namespace Welbetor.VZeroSettings.Screens.SettingsScreen
         {
             // SetIsValidation receives the opposite of onOff, so while an error is shown the three
             // controls have IsValidation set to false.
-            bool isHigh = !onOff;
+            bool isValid = !onOff;
             Label errLabel = ((Label)ErrorControl);
-            AttachedProperties.SetIsValidation(RefModeControl, isHigh);
-            AttachedProperties.SetIsValidation(LabelControl, isHigh);
-            AttachedProperties.SetIsValidation(DeliControl, isHigh);
+            AttachedProperties.SetIsValidation(RefModeControl, isValid);
+            AttachedProperties.SetIsValidation(LabelControl, isValid);
+            AttachedProperties.SetIsValidation(DeliControl, isValid);
             if (onOff)
             {
                 errLabel.Content = message;
@@ -896,7 +896,7 @@ namespace Welbetor.VZeroSettings.Screens.SettingsScreen
             }
             return isAcceptable;
         }
-        private void InitializeConboBox(ComboBox dest, string ID)
+        private void InitializeComboBox(ComboBox dest, string ID)
         {
             Dictionary<int, string> srcDic = CHOICES_DIC[ID];
             Dictionary<int, string> targetDic = new Dictionary<int, string>();
@@ -937,7 +937,7 @@ namespace Welbetor.VZeroSettings.Screens.SettingsScreen
             List<KeyValuePair<string, string>> ret = null;
 
             string[] args = SEG_DIC[Settings.ID];
-            List<string> isContinue = new List<string>();
+            List<string> validParts = new List<string>();
 
             if (args != null)
             {
@@ -945,7 +945,7 @@ namespace Welbetor.VZeroSettings.Screens.SettingsScreen
                 {
                     return ret;
                 }
-                if (src.Length < 7 || src.Length > 15)
+                if (src.Length < 7 || src.Length > Commons.Const.IPSTRING_MAX)
                 {
                     return ret;
                 }
@@ -963,18 +963,18 @@ namespace Welbetor.VZeroSettings.Screens.SettingsScreen
                     // than four, so null is returned and the caller reports an IP error.
                     if (byte.TryParse(m.Groups[i].Value, out dest))
                     {
-                        isContinue.Add(m.Groups[i].Value);
+                        validParts.Add(m.Groups[i].Value);
                     }
                 }
 
-                if (isContinue.Count == 4)
+                if (validParts.Count == 4)
                 {
                     ret = new List<KeyValuePair<string, string>>();
                     for (int i = 0; i < 4; i++)
                     {
                         // The kept strings are the text the user typed, so "010" is stored as
                         // "010", not "10".
-                        ret.Add(new KeyValuePair<string, string>(args[i], isContinue[i]));
+                        ret.Add(new KeyValuePair<string, string>(args[i], validParts[i]));
                     }
                 }
             }
@@ -1103,7 +1103,7 @@ namespace Welbetor.VZeroSettings.Screens.SettingsScreen
             SignalRange showRange = range.Range1;
             if (InputSignalType.IsTemperatureInput(range))
             {
-                var unit = DataSource.Find(n => n.ID == "UNIT_" + chName).Value;
+                var unit = DataSource.Find(n => n.ID == unitName).Value;
                 if (unit == Commons.Const.UNIT_F.ToString())
                 {
                     showRange = range.Range2;

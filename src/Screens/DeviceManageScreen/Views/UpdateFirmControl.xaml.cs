@@ -36,14 +36,14 @@ namespace Welbetor.VZeroSettings.Screens.DeviceManageScreen.Views
 
             TitleGuide = Framework.GetString("UpdateFirmControl.TitleGuide");
             TabHeader = Framework.GetString("UpdateFirmControl.TabHeader");
-            uxFirmwareVersion.Text = Version;
-            uxBrowse.IsEnabled = true;
+            uiFirmwareVersion.Text = Version;
+            uiBrowse.IsEnabled = true;
         }
 			
         // ファームアップデートページの更新ボタンに有効状態を更新する
         public void RefreshState()
         {
-            uxFirmwareVersion.Text = Version;
+            uiFirmwareVersion.Text = Version;
 
             bool enabled = true;
             
@@ -51,7 +51,7 @@ namespace Welbetor.VZeroSettings.Screens.DeviceManageScreen.Views
             Managers.CommunicationManager.CommunicationManager comm = Framework.Instance.CommunicationManager;
 
             // 接続方法がEthernetの場合は　EthernetFirmUpdate = 0 の時は　ファームアップデート機能を無効化 
-            if (settingManager.ConnectionMethod.Equals("Ethernet"))
+            if (settingManager.ConnectionMethod.Equals(Const.ConnectionMethodEther))
             {
                 Managers.SettingsManager.Settings setting = new Managers.SettingsManager.Settings();
 
@@ -75,7 +75,7 @@ namespace Welbetor.VZeroSettings.Screens.DeviceManageScreen.Views
                 }
             }
 
-            uxBrowse.IsEnabled = enabled;
+            uiBrowse.IsEnabled = enabled;
         }
 
         /// <summary>

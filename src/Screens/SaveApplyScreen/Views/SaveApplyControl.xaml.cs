@@ -39,7 +39,7 @@ namespace Welbetor.VZeroSettings.Screens.SaveApplyScreen.Views
             return filterString;
         }
 
-        private void ConnectButton_Click(object sender, RoutedEventArgs e)
+        private void SaveButton_Click(object sender, RoutedEventArgs e)
         {
             var tag = Framework.Instance.SettingsManager.GetVenusZeroTagLocal();
             // The device tag becomes part of the default file name, e.g.

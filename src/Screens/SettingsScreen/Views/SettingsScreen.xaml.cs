@@ -78,13 +78,13 @@ namespace Welbetor.VZeroSettings.Screens.SettingsScreen.Views
             }
         }
 
-        private bool mIsDialogChild;
+        private bool mIsDialogMode;
         public bool IsDialogMode
         {
-            get { return mIsDialogChild; }
+            get { return mIsDialogMode; }
             set
             {
-                mIsDialogChild = value;
+                mIsDialogMode = value;
                 OnPropertyChanged(nameof(IsDialogMode));
             }
         }
@@ -123,8 +123,8 @@ namespace Welbetor.VZeroSettings.Screens.SettingsScreen.Views
             public const int AVE_TAP_UPPER_LIMIT = 100;
             public const int AVE_TAP_LOWER_LIMIT = 2;
 
-            public readonly static decimal SCALE_UPPER_LIMIT = (decimal)99999;
-            public readonly static decimal SCALE_LOWER_LIMIT = (decimal)-99999;
+            public readonly static decimal SCALE_UPPER_LIMIT = 99999;
+            public readonly static decimal SCALE_LOWER_LIMIT = -99999;
         }
 
         /// <summary>
@@ -183,7 +183,7 @@ namespace Welbetor.VZeroSettings.Screens.SettingsScreen.Views
             mCommView = new CommControl(this);
             this.uiView.Children.Add(mCommView);
             this.EditModeNotifyEvent += mCommView.SettingScreen_EditModeChanged;
-            mCommView.UpdateLimit += UpdateLimitInoutHappen;
+            mCommView.UpdateLimit += UpdateLimitInputHappen;
 
             mTimeSyncView = new TimeSyncControl();
             this.uiView.Children.Add(mTimeSyncView);
@@ -199,7 +199,7 @@ namespace Welbetor.VZeroSettings.Screens.SettingsScreen.Views
             for (int i = 0; i < Commons.Const.ChannelMax; i++)
             {
                 var chView = mInputAnalogView.ChannelControlList[i];
-                chView.UpdateLimit += UpdateLimitInoutHappen;
+                chView.UpdateLimit += UpdateLimitInputHappen;
                 chView.UpdateSDP += UpdateSDPHappen;
                 chView.UpdateRJC += UpdateRJCHappen;
             }
@@ -222,7 +222,7 @@ namespace Welbetor.VZeroSettings.Screens.SettingsScreen.Views
                 new InputFieldItem(mCommView.uiPermMac1Value, mCommView.uiPermMac1Input, mCommView.uiPermMac1Label, mCommView.uiPermMac1Deli, mCommView.uiPermMac1Error, "PMTIP1_MAC1", InputFieldItem.ValidMode.MAC),
                 new InputFieldItem(mCommView.uiPermMac2Value, mCommView.uiPermMac2Input, mCommView.uiPermMac2Label, mCommView.uiPermMac2Deli, mCommView.uiPermMac2Error, "PMTIP2_MAC1", InputFieldItem.ValidMode.MAC),
 
-                new InputFieldItem(mCommView.uiDhcpValue, mCommView.uiDhcpInput, mCommView.uiDhcpLabel, mCommView.uiDhcpDeli, mCommView.uiPermDhcpError, "DHCP", InputFieldItem.ValidMode.ONOFF),
+                new InputFieldItem(mCommView.uiDhcpValue, mCommView.uiDhcpInput, mCommView.uiDhcpLabel, mCommView.uiDhcpDeli, mCommView.uiDhcpError, "DHCP", InputFieldItem.ValidMode.ONOFF),
                 new InputFieldItem(mCommView.uiPortNumValue, mCommView.uiPortNumInput, mCommView.uiPortNumLabel, mCommView.uiPortNumDeli, mCommView.uiPortNumError, "SET_PORT", InputFieldItem.ValidMode.NUMBER),
                 new InputFieldItem(mCommView.uiFirmUpdValue, mCommView.uiFirmUpdInput, mCommView.uiFirmUpdLabel, mCommView.uiFirmUpdDeli, mCommView.uiFirmUpdError, "ETHER_FRM_UPD", InputFieldItem.ValidMode.ONOFF),
                 new InputFieldItem(mCommView.uiUsbTypeCValue, mCommView.uiUsbTypeCInput, mCommView.uiUsbTypeCLabel, mCommView.uiUsbTypeCDeli, mCommView.uiUsbTypeCError, "USB_TYPEC", InputFieldItem.ValidMode.ONOFF),
@@ -247,7 +247,7 @@ namespace Welbetor.VZeroSettings.Screens.SettingsScreen.Views
                     new InputFieldItem(chView.uiScaleMaxValue, chView.uiScaleMaxForm, chView.uiScaleMaxLabel, chView.uiScaleMaxDeli, chView.uiScaleMaxError, $"SH_{chName}", InputFieldItem.ValidMode.NUMBER),
                     new InputFieldItem(chView.uiScaleMinValue, chView.uiScaleMinForm, chView.uiScaleMinLabel, chView.uiScaleMinDeli, chView.uiScaleMinError, $"SL_{chName}", InputFieldItem.ValidMode.NUMBER),
                     new InputFieldItem(chView.uiPointPosValue, chView.uiPointPosForm, chView.uiPointPosLabel, chView.uiPointPosDeli, chView.uiPointPosError, $"SDP_{chName}", InputFieldItem.ValidMode.DROPDOWN),
-                    new InputFieldItem(chView.uiBurnoutValue, chView.uiBunroutForm, chView.uiBurnoutLabel, chView.uiBurnoutDeli, chView.uiBurnoutError, $"BSL_{chName}", InputFieldItem.ValidMode.DROPDOWN),
+                    new InputFieldItem(chView.uiBurnoutValue, chView.uiBurnoutForm, chView.uiBurnoutLabel, chView.uiBurnoutDeli, chView.uiBurnoutError, $"BSL_{chName}", InputFieldItem.ValidMode.DROPDOWN),
                     new InputFieldItem(chView.uiRemoveFreqValue, chView.uiRemoveFreqForm, chView.uiRemoveFreqLabel, chView.uiRemoveFreqDeli, chView.uiRemoveFreqError, $"FREQ_FLT_{chName}", InputFieldItem.ValidMode.ONOFF),
                     new InputFieldItem(chView.uiSetFreqValue, chView.uiSetFreqForm, chView.uiSetFreqLabel, chView.uiSetFreqDeli, chView.uiSetFreqError, $"FREQ_{chName}", InputFieldItem.ValidMode.DROPDOWN),
                     new InputFieldItem(chView.uiCycleValue, chView.uiCycleForm, chView.uiCycleLabel, chView.uiCycleDeli, chView.uiCycleError, "RE_SAMP", InputFieldItem.ValidMode.DROPDOWN),
@@ -488,7 +488,7 @@ namespace Welbetor.VZeroSettings.Screens.SettingsScreen.Views
             MultiplyAndSetFloatFieldValue($"BIAS_{chName}", sdp, levelGap);
         }
 
-        private void UpdateLimitsByCurrnetSDP(int ch)
+        private void UpdateLimitsByCurrentSDP(int ch)
         {
             var sdp = GetSdp(ch);
             UpdateLimitsBySDP(ch, sdp);
@@ -538,8 +538,8 @@ namespace Welbetor.VZeroSettings.Screens.SettingsScreen.Views
         /// <returns></returns>
         private string FindFieldValueForLimit(string id)
         {
-            string doubleItemId;
-            var valueList = this.InputFields?.Find((n) => n.ItemID == id).ExtractValueList(out doubleItemId);
+            string extractError;
+            var valueList = this.InputFields?.Find((n) => n.ItemID == id).ExtractValueList(out extractError);
             // An empty value list gives string.Empty, which callers treat as "nothing selected".
             // The ID must be registered in InputFields.
             if (valueList?.Count == 0)
@@ -595,7 +595,7 @@ namespace Welbetor.VZeroSettings.Screens.SettingsScreen.Views
             var target = this.InputFields?.Find((n) => n.ItemID == id);
             if (target != null)
             {
-                target.RefleshValue(this.DataSource);
+                target.RefreshValue(this.DataSource);
             }
         }
 
@@ -812,22 +812,22 @@ namespace Welbetor.VZeroSettings.Screens.SettingsScreen.Views
                 "DHCP", "SET_PORT", "CNNT_TYPE"
             };
 
-            var anyChanged = new List<string>();
+            var changedIds = new List<string>();
 
             // 変更項目を取得
             foreach (var field in InputFields)
             {
                 // Every ItemID must be a key in both dictionaries, or the lookup throws.
-                var before = newValueDic[field.ItemID];
-                var after = oldValueDic[field.ItemID];
-                if (before != after)
+                var newValue = newValueDic[field.ItemID];
+                var oldValue = oldValueDic[field.ItemID];
+                if (newValue != oldValue)
                 {
-                    anyChanged.Add(field.ItemID);
+                    changedIds.Add(field.ItemID);
                 }
             }
 
             // チェック対象が変更されているかどうか
-            foreach (var id in anyChanged)
+            foreach (var id in changedIds)
             {
                 if (-1 != checkTargetList.FindIndex((string n) => n == id))
                 {
@@ -838,12 +838,12 @@ namespace Welbetor.VZeroSettings.Screens.SettingsScreen.Views
             return false;
         }
 
-        private void RefleshAllValue()
+        private void RefreshAllValue()
         {
             // 全フィールドのバインディングを更新
-            foreach (var ch in this.InputFields)
+            foreach (var field in this.InputFields)
             {
-                ch.RefleshValue(this.DataSource);
+                field.RefreshValue(this.DataSource);
             }
         }
 
@@ -857,7 +857,7 @@ namespace Welbetor.VZeroSettings.Screens.SettingsScreen.Views
         {
             // This flag suppresses the SDP and RJC handlers while fields are filled from
             // DataSource. It must be cleared at the end or those handlers stay off.
-            LoadingScreen = true;
+            mIsLoading = true;
 
             // 最終通信日時を更新
             var dt = Util.ConvertFromUnixTimeValue(Framework.Instance.SettingsManager.DeviceSettings.LastConnectedTime);
@@ -868,7 +868,7 @@ namespace Welbetor.VZeroSettings.Screens.SettingsScreen.Views
             if (this.DataSource != null)
             {
                 // 各項目の更新
-                RefleshAllValue();
+                RefreshAllValue();
                 // 入力に応じて (制限)項目の変更
                 this.UpdateLimit();
                 for (int i = 1; i <= Commons.Const.ChannelMax; i++)
@@ -889,7 +889,7 @@ namespace Welbetor.VZeroSettings.Screens.SettingsScreen.Views
 
             IsRefMode = true;
             EditModeNotifyEvent?.Invoke(IsEditMode);
-            LoadingScreen = false;
+            mIsLoading = false;
 
         }
 
@@ -913,7 +913,7 @@ namespace Welbetor.VZeroSettings.Screens.SettingsScreen.Views
         //###################################
         //## Event
         //###################################
-        bool LoadingScreen;
+        bool mIsLoading;
 
         private void EditButton_Click(object sender, RoutedEventArgs e)
         {
@@ -942,7 +942,7 @@ namespace Welbetor.VZeroSettings.Screens.SettingsScreen.Views
                 {
                     // Only channels for which UpdateNumLimit created the SH, SL and BIAS entries
                     // (an input type is selected) are updated.
-                    UpdateLimitsByCurrnetSDP(ch);
+                    UpdateLimitsByCurrentSDP(ch);
                 }
 
                 // 入力制限確認
@@ -1029,7 +1029,7 @@ namespace Welbetor.VZeroSettings.Screens.SettingsScreen.Views
                     this.DataSource = Framework.Instance.SettingsManager.DeviceSettings.Settings;
 
                     //更新したものを反映
-                    this.RefleshAllValue();
+                    this.RefreshAllValue();
 
                     // 元の値と更新後の値を比較
                     this.CompareSettings(updater.OriginalValueDic, updater.UpdatingValueDic);
@@ -1064,7 +1064,7 @@ namespace Welbetor.VZeroSettings.Screens.SettingsScreen.Views
 
         private void CompareSettings(Dictionary<string, string> originalValueDic, Dictionary<string, string> updatingValueDic)
         {
-            bool isSdp = false;
+            bool isReSampLogged = false;
             // 比較結果をビューに反映
             foreach (var field in InputFields)
             {
@@ -1090,9 +1090,9 @@ namespace Welbetor.VZeroSettings.Screens.SettingsScreen.Views
                 // occurrence is logged, so the shared setting is not recorded once per channel.
                 if (field.Settings.ID == "RE_SAMP")
                 {
-                    if (isSdp)
+                    if (isReSampLogged)
                         continue;
-                    isSdp = true;
+                    isReSampLogged = true;
                 }
                 // 原因調査用ログに記録
                 Log(field, before, result, error);
@@ -1111,7 +1111,7 @@ namespace Welbetor.VZeroSettings.Screens.SettingsScreen.Views
             }
 
             // 編集結果破棄のため、元に戻す
-            this.RefleshAllValue();
+            this.RefreshAllValue();
 
             // 所定の更新
             // 入力制約を更新
@@ -1141,14 +1141,13 @@ namespace Welbetor.VZeroSettings.Screens.SettingsScreen.Views
 
         private void UpdateSDPHappen(object sender, EventArgs e)
         {
-            // Show sets LoadingScreen while it refreshes the fields, so the changes made during
+            // Show sets mIsLoading while it refreshes the fields, so the changes made during
             // loading do not rescale values or toggle fields.
-            if (LoadingScreen)
+            if (mIsLoading)
                 return;
 
-            var ev2 = e as UpdateLimitEventArgs;
             var ev = e as UpdateLimitEventArgs;
-            int? ch = ev2?.Channel;
+            int? ch = ev?.Channel;
 
             // new, old値を求める
             var selevt = ev.OriginalEvent as SelectionChangedEventArgs;
@@ -1190,7 +1189,7 @@ namespace Welbetor.VZeroSettings.Screens.SettingsScreen.Views
 
         private void UpdateRJCHappen(object sender, EventArgs e)
         {
-            if (LoadingScreen)
+            if (mIsLoading)
                 return;
 
             var eventArgs = e as UpdateLimitEventArgs;
@@ -1208,11 +1207,11 @@ namespace Welbetor.VZeroSettings.Screens.SettingsScreen.Views
 
 
             InputSignalType typeInfo = Commons.Const.SIGNAL_RANGE_DIC[int.Parse(typeStr)];
-            Resources.Controls.ToggleSwitch checkBox = eventArgs.OriginalSender as Resources.Controls.ToggleSwitch;
+            Resources.Controls.ToggleSwitch rjcSwitch = eventArgs.OriginalSender as Resources.Controls.ToggleSwitch;
             if (typeInfo.SType == InputSignalType.SignalType.TC)
             {
                 // 参照対象のフィールドの切り替え
-                SetFieldEnable($"ERJC_{chName}", checkBox.IsOn.Equals(false));
+                SetFieldEnable($"ERJC_{chName}", rjcSwitch.IsOn.Equals(false));
             }
             else
             {
@@ -1221,7 +1220,7 @@ namespace Welbetor.VZeroSettings.Screens.SettingsScreen.Views
             }
         }
 
-        private void UpdateLimitInoutHappen(object sender, EventArgs e)
+        private void UpdateLimitInputHappen(object sender, EventArgs e)
         {
             // Enable states are recalculated for every field, whichever control raised the event.
             UpdateLimit();
@@ -1231,15 +1230,15 @@ namespace Welbetor.VZeroSettings.Screens.SettingsScreen.Views
 
             if (ch.HasValue)
             {
-                var modeName = ev?.OriginalSender?.Name;
+                var senderName = ev?.OriginalSender?.Name;
                 // Changing the input type or unit resets SDP, range and scale to the defaults of
                 // the new range before the limits are rebuilt.
-                if (modeName == "uiTypeForm")
+                if (senderName == "uiTypeForm")
                 {
                     UpdateValueByInTypeChange(ch.Value);
                 }
                 // 入力信号 単位
-                if (modeName.StartsWith("uiUnit"))
+                if (senderName.StartsWith("uiUnit"))
                 {
                     UpdateValueByInTypeChange(ch.Value);
                 }
